@@ -1,0 +1,18 @@
+namespace CCSAdminFramework.Models
+{
+    /// <summary>
+    /// Name and Url default to empty strings, never null.
+    /// </summary>
+    public class CPModuleVerion
+    {
+        public CPModuleVerion()
+        {
+            this.Url = string.Empty;
+            this.Name = string.Empty;
+        }
+
+        public string Name { get; set; }
+
+        public string Url { get; set; }
+    }
+}

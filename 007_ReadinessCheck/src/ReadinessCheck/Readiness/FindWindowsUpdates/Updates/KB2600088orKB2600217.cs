@@ -1,0 +1,61 @@
+using System.Linq;
+using Caliburn.Micro;
+using ReadinessCheck.Annotations;
+using ReadinessCheck.Constants;
+using ReadinessCheck.Tools.Interface;
+
+namespace ReadinessCheck.Readiness.FindWindowsUpdates.Updates
+{
+
+    /// <summary>
+    /// Satisfied when either update is installed, so the two checks are combined as an OR.
+    /// </summary>
+    public class KB2600088orKB2600217 : ReadinessBase
+    {
+
+        public KB2600088orKB2600217(ISoftwareHandler _softwareHandler, ILoggingTool loggingTool, IEventAggregator eventAggregator) : base(loggingTool, eventAggregator)
+        {
+            readinessChecks.Add(new UpdateKB2600088(_softwareHandler, loggingTool, eventAggregator));
+            readinessChecks.Add(new UpdateKB2600217(_softwareHandler, loggingTool, eventAggregator));
+        }
+
+        /// <summary>
+        /// The state is derived from the children: Ready if any child is Ready. Otherwise Error or
+        /// Warning only when every child shares that state, and Unchecked for a mix.
+        /// </summary>
+        public sealed override ReadinessState ReadinessState
+        {
+            get
+            {
+                    if (readinessChecks.Any(rc => rc.CombinedReadinessState == ReadinessState.Ready))
+                {
+                    return ReadinessState.Ready;
+                }
+                if (readinessChecks.All(rc => rc.CombinedReadinessState == ReadinessState.Error))
+                {
+                    return ReadinessState.Error;
+                }
+                if (readinessChecks.All(rc => rc.CombinedReadinessState == ReadinessState.Warning))
+                {
+                    return ReadinessState.Warning;
+                }
+                return ReadinessState.Unchecked;
+            }
+            // The setter stores the value in the base, but the getter never reads it back.
+            protected set
+            {
+                base.ReadinessState = value;
+            }
+        }
+
+        /// <summary>
+        /// Only sets the base value; the reported state still comes from the children.
+        /// </summary>
+        protected override void Check()
+        {
+            ReadinessState = ReadinessState.Ready;
+          
+        }
+
+    }
+}
