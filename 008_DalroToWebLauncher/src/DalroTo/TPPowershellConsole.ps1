@@ -1,0 +1,2 @@
+# Console opened by the web launcher (tplaunch:powershell).
+Write-Host "DalroTo PowerShell console"
