@@ -1,7 +1,7 @@
 using System;
 using System.Web.Security;
 using System.Collections.Specialized;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 using System.Security.Principal;
 using Cyrarix.Common.Services.Interfaces;
 using Cyrarix.Common.ExceptionHandling;

@@ -1,7 +1,8 @@
 using System.Security.Principal;
 using System.Web.Security;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 using Cyrarix.Common.Enums;
+using static Enums;
 using Cyrarix.Common.Services.Interfaces;
 
 namespace Cyrarix.CCSWeb.Common

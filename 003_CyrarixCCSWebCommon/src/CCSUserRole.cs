@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Web;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 
 namespace Cyrarix.CCSWeb.Common
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Web;
 using Cyrarix.Common.ExceptionHandling;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 
 namespace Cyrarix.CCSWeb.Common
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Web.Script.Serialization;
 using System.Web.Mvc;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 
 namespace Cyrarix.CCSWeb.Common
 {

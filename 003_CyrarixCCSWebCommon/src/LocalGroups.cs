@@ -3,7 +3,7 @@ using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using System.Security.Principal;
 using System.Web;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 
 namespace Cyrarix.CCSWeb.Common
 {

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.Text;
 using Cyrarix.Common.ExceptionHandling;
-using Cyrarix.CCSWeb.Logging;
+using Cyrarix.Common.Logging;
 using Cyrarix.Common.Helpers.Native;
 
 namespace Cyrarix.CCSWeb.Common

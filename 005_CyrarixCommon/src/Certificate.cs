@@ -1,4 +1,5 @@
 using System;
+using Cyrarix.Common.Logging;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography.X509Certificates;

@@ -116,7 +116,13 @@ namespace Cyrarix.Common.ExceptionHandling
             CookieNotSet = 15,
             InvalidHostname = 16,
             ComputernameNotResolvable = 17,
-            IPAdressesNotAllowed = 18
+            IPAdressesNotAllowed = 18,
+            APP_NOT_FOUND = 19,
+
+            /// <summary>
+            /// Raised when a needed cookie is missing, so it is the same code as CookieNotSet.
+            /// </summary>
+            NecessariesMissing = CookieNotSet
         }
 
         #region constructors
@@ -191,7 +197,14 @@ namespace Cyrarix.Common.ExceptionHandling
             /// <summary>
             /// No homedrive (drive letter) specified.
             /// </summary>
-            NoHomedriveSpecified = 8
+            NoHomedriveSpecified = 8,
+            CANT_VERIFY_IIS_USER = 9,
+
+            /// <summary>
+            /// The directory store reports a user it cannot find as ObjectNotFound, so this is the
+            /// same code.
+            /// </summary>
+            FailedFindUser = ObjectNotFound
         }
 
         #region constructors
@@ -315,7 +328,12 @@ namespace Cyrarix.Common.ExceptionHandling
         {
             Unknown = 0,
             WinPasswordRenewRequest = 1,
-            WinPasswordChangeNotAuthorized = 2
+            WinPasswordChangeNotAuthorized = 2,
+
+            /// <summary>
+            /// The password has expired or must be changed at logon: a renew request.
+            /// </summary>
+            PasswordMustChange = WinPasswordRenewRequest
         }
 
         #region constructors
@@ -348,7 +366,8 @@ namespace Cyrarix.Common.ExceptionHandling
             PathTooLong = 6,
             CouldNotMoveToSubdirectory = 7,
             EventlogDeleteFailed = 8,
-            ServicesReadFailed = 9
+            ServicesReadFailed = 9,
+            WRONG_PARAM = 10
         }
 
         #region constructors

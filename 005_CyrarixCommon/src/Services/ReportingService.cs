@@ -23,7 +23,7 @@ namespace Cyrarix.Common.Services
             logger.Trace("GetValidity...");
             var subscriptionModel = new SubscriptionModel { SubscriptionTitle = "Title_ExpireIn" };
             var license = licenseManager.GetLicenseInfo();
-            if (license.LicenseType == Services.LicenseType.None)
+            if (license.LicenseType == Services.Models.Enums.LicenseType.NoLicense)
             {
                 logger.Info("No valid license is installed.");
                 // With no licence and no old-engine licences, only the default "Title_ExpireIn"

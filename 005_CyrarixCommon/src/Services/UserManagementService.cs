@@ -729,7 +729,7 @@ namespace Cyrarix.Common.Services
 			logger.Trace("GetUsers ... entering");
 			try
 			{
-				var queryResult = repository.UserStore.GetUsers();
+				var queryResult = repository.UserStore.GetUsers($"(objectClass={ActiveDirectoryUsersAndGroupsProperties.UserClass})");
 				return queryResult.Select(x => x.ToDomain());
 			}
 			finally
@@ -1156,7 +1156,7 @@ namespace Cyrarix.Common.Services
 					{
 						foreach (var x in agg.InnerExceptions)
 						{
-							if (x is AdException && (x as AdException).ErrorCode == AdException.ErrorCodes.FailedFindUser)
+							if (x is AdException && (x as AdException).ErrorCode == (int)AdException.ErrorCodes.FailedFindUser)
 							{
 								if (user.IsBlocked)
 								{
@@ -1171,7 +1171,7 @@ namespace Cyrarix.Common.Services
 					}
 					catch (AdException ex1)
 					{
-						if (ex1.ErrorCode != AdException.ErrorCodes.FailedFindUser)
+						if (ex1.ErrorCode != (int)AdException.ErrorCodes.FailedFindUser)
 						{
 							return new Tuple<bool, UserException>(true, null);
 						}
@@ -1753,7 +1753,7 @@ namespace Cyrarix.Common.Services
 				}
 				catch (AdException ex)
 				{
-					if (ex.ErrorCode == AdException.ErrorCodes.FailedFindUser)
+					if (ex.ErrorCode == (int)AdException.ErrorCodes.FailedFindUser)
 					{
 						logger.Warn($"User not found in Active Directory: {userDomainModel.SecurityIdentifier}");
 						return userDomainModel;

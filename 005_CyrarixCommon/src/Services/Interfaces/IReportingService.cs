@@ -1,5 +1,4 @@
 using Cyrarix.Common.Models.Reporting;
-using CyrarixCCS_WebApi_3._1.Services.Models.ReportScheduleService;
 
 namespace Cyrarix.Common.Services.Interfaces
 {

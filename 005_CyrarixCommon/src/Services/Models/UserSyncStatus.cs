@@ -18,6 +18,11 @@ namespace Cyrarix.Common.Services.Models
 
         Removed = 2,
 
-        Disabled = 3
+        Disabled = 3,
+
+        /// <summary>
+        /// Nothing changed in the sync; UserSyncStatusViewModel has no such member.
+        /// </summary>
+        UnChanged = 4
     }
 }

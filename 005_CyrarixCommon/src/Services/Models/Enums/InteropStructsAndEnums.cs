@@ -14,7 +14,14 @@ namespace Cyrarix.Common.Services.Models.Enums
         AnnualUserPremiumLicense,
         PerpetualUserPremiumLicense,
         ServiceProviderLicense,
-        EmergencyLicense
+        EmergencyLicense,
+
+        /// <summary>
+        /// Named by the mobile print licence gate (002 TPMPS); no licence rule here yields them.
+        /// </summary>
+        DalroToNetworkServerPremium,
+        DalroToNetworkServerPerUser,
+        CyrarixDalroTo
     }
     public enum LicenseTypeServiceProvider
     {

@@ -1,0 +1,4 @@
+// LicenseManager names this namespace in a using line; nothing in it is used.
+namespace Cyrarix.Common.Extensions
+{
+}
