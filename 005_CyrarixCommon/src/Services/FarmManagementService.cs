@@ -313,7 +313,7 @@ namespace Cyrarix.Common.Services
             logger.Trace("SyncAdamWithAd ... entering");
             var filter = new UserFilterModel(string.Empty, null);
 			filter.AnalyzeFilter();
-			var users = userManagementService.GetUsers(0, int.MaxValue, filter, multiTenancyConfig);
+			var users = userManagementService.GetUsers(1, int.MaxValue, filter, multiTenancyConfig);
 			var usedesids = new List<string>();		
 			
 			foreach (var u in users.Data)
@@ -410,7 +410,7 @@ namespace Cyrarix.Common.Services
             logger.Trace("SyncAdamEmailsWithAD ... entering");
             var filter = new UserFilterModel(string.Empty, null);
 			filter.AnalyzeFilter();
-			var users = userManagementService.GetUsers(0, int.MaxValue, filter, multiTenancyConfig);
+			var users = userManagementService.GetUsers(1, int.MaxValue, filter, multiTenancyConfig);
 			var usedesids = new List<string>();
 			
 			foreach (var u in users.Data)
@@ -518,7 +518,7 @@ namespace Cyrarix.Common.Services
 			{
 				licenseManager.ResetCache();
 				filter.AnalyzeFilter();
-				var users = userManagementService.GetUsers(0, int.MaxValue, filter, multiTenancyConfig);
+				var users = userManagementService.GetUsers(1, int.MaxValue, filter, multiTenancyConfig);
 				
 				var syncUsers = new BlockingCollection<AdSyncUser>();
 				Parallel.ForEach(users.Data, model =>
@@ -591,7 +591,7 @@ namespace Cyrarix.Common.Services
 			{
 				licenseManager.ResetCache();
 				filter.AnalyzeFilter();
-				var users = userManagementService.GetUsersAndNewEmails(0, int.MaxValue, filter, multiTenancyConfig);
+				var users = userManagementService.GetUsersAndNewEmails(1, int.MaxValue, filter, multiTenancyConfig);
 				
 				var syncUsers = new BlockingCollection<AdSyncUser>();
 				Parallel.ForEach(users.Data, model =>
