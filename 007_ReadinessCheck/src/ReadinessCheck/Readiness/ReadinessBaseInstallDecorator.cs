@@ -6,7 +6,7 @@ using ReadinessCheck.Tools.Interface;
 using Caliburn.Micro;
 
 namespace ReadinessCheck.Readiness {
-    public abstract class ReadinessBaseInstallDecorator : ReadinessBase {
+    public abstract partial class ReadinessBaseInstallDecorator : ReadinessBase {
 
         protected ReadinessBaseInstallDecorator ( [NotNull] ILoggingTool loggingTool, [NotNull] IEventAggregator eventAggregator ) : base(loggingTool, eventAggregator) {}
 

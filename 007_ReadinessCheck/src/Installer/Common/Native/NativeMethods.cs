@@ -1,16 +1,17 @@
+using System;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Text;
+
 namespace Installer.Common.Native
 {
     using Installer.Common.Objects;
     using Microsoft.Win32.SafeHandles;
-    using System;
-    using System.Runtime.ConstrainedExecution;
-    using System.Runtime.InteropServices;
-    using System.Text;
 
     /// <summary>
     /// NativeMethods for Win32 API calls
     /// </summary>
-    public class NativeMethods
+    public partial class NativeMethods
     {
         /// <summary>
         /// Names the CryptoAPI certificate library. CertStrToName, both

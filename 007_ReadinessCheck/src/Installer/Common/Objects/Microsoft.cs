@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Cryptography;
+using ReadinessCheck;
 
 namespace Installer.Common.Objects
 {

@@ -3,7 +3,7 @@ using Microsoft.Win32;
 
 namespace Installer.Common.System
 {
-    public class RegistryEx
+    public partial class RegistryEx
     {
         /// <summary>
         /// Gibt für den Namen des RegistryKeys den entsprechenden Wert zurück.

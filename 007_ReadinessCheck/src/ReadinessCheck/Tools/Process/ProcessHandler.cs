@@ -22,10 +22,10 @@ namespace ReadinessCheck.Tools.Process
     #region Fields
 
     /// <summary>
-    /// Allows word characters, hyphen, dot, comma, asterisk and space, which keeps quotes and shell
-    /// separators out of the command line.
+    /// Allows word characters, hyphen, dot, comma, asterisk, slash, colon and space (DISM's
+    /// "/FeatureName:..."), which keeps quotes and shell separators out of the command line.
     /// </summary>
-    private static readonly Regex SafeFeatureNameExpression = new Regex(@"^[\w\-\.,\* ]+$");
+    private static readonly Regex SafeFeatureNameExpression = new Regex(@"^[\w\-\.,\*/: ]+$");
 
     private readonly ILoggingTool _loggingTool;
 

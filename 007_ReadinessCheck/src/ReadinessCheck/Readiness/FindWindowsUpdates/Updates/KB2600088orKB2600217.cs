@@ -20,10 +20,11 @@ namespace ReadinessCheck.Readiness.FindWindowsUpdates.Updates
         }
 
         /// <summary>
-        /// The state is derived from the children: Ready if any child is Ready. Otherwise Error or
-        /// Warning only when every child shares that state, and Unchecked for a mix.
+        /// The combined state, which the parent's roll-up reads, is derived from the children: Ready
+        /// if any child is Ready. Otherwise Error or Warning only when every child shares that
+        /// state, and Unchecked for a mix.
         /// </summary>
-        public sealed override ReadinessState ReadinessState
+        public override ReadinessState CombinedReadinessState
         {
             get
             {
@@ -40,11 +41,6 @@ namespace ReadinessCheck.Readiness.FindWindowsUpdates.Updates
                     return ReadinessState.Warning;
                 }
                 return ReadinessState.Unchecked;
-            }
-            // The setter stores the value in the base, but the getter never reads it back.
-            protected set
-            {
-                base.ReadinessState = value;
             }
         }
 

@@ -7,7 +7,7 @@ namespace ReadinessCheck.Readiness.RelatedProducts.Configuration
     /// <summary>
     /// Fixed list of upgrade codes whose installed products are treated as conflicting.
     /// </summary>
-    public class RelatedProductsConfigurator
+    public class RelatedProductsConfigurator : IReadinessConfigurator<RelatedProducts>
     {
 
         public IReadinessConfiguration GetConfiguration()

@@ -1,0 +1,7 @@
+namespace ReadinessCheck.Readiness.Events
+{
+    public partial class ReadinessBaseSelectedEvent
+    {
+        public readonly ReadinessBase selectedReadinesseBase;
+    }
+}

@@ -1,0 +1,9 @@
+using ReadinessCheck.Tools.Interface;
+
+namespace ReadinessCheck.Readiness.FindWindowsUpdates.Updates
+{
+    public partial class UpdateKB2600088
+    {
+        private readonly ISoftwareHandler _softwareHandler;
+    }
+}

@@ -1,0 +1,9 @@
+using ReadinessCheck.Tools.Interface;
+
+namespace ReadinessCheck.Readiness.MembershipAndPermissions
+{
+    public partial class MembershipAndPermissions
+    {
+        private readonly IDomainValidator _domainValidator;
+    }
+}

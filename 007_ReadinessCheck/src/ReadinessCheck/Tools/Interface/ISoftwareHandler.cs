@@ -1,0 +1,7 @@
+namespace ReadinessCheck.Tools.Interface
+{
+    public interface ISoftwareHandler
+    {
+        bool IsPatchInstalled(string patchCode, string productCode, string installProperty);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ReadinessCheck.ViewModel.Interface
+{
+    /// <summary>
+    /// Marks the root view model.
+    /// </summary>
+    public interface IShell
+    {
+    }
+}
