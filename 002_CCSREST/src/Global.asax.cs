@@ -9,7 +9,7 @@ using System.ServiceModel.Activation;
 using System.Web;
 using System.Web.Routing;
 using System.Web.SessionState;
-using CCSREST.Logging;
+using Cyrarix.Common.Logging;
 using CCSREST.Services.Interfaces;
 using Castle.Facilities.Startable;
 using Castle.Facilities.WcfIntegration;

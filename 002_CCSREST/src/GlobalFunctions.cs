@@ -3,7 +3,9 @@ using System.Linq;
 using System.Web;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
-using CCSREST.Logging;
+using Cyrarix.Common;
+using Cyrarix.Common.Logging;
+using Cyrarix.Common.Models;
 using Cyrarix.CCSWeb.Common;
 
 namespace CCSREST
@@ -70,7 +72,16 @@ namespace CCSREST
             
             logger.Trace("CheckAuth ... leaving");
         }
-        
-        
+
+        /// <summary>
+        /// The message a response carries for an exception: a CCS exception's own message,
+        /// otherwise the exception's message with those of its inner exceptions.
+        /// </summary>
+        public static string FillErrorMessageByException(Exception exception)
+        {
+            var resultModel = new ResultModel();
+            Core.FillResultModelByExceptionEx(resultModel, exception, false);
+            return string.IsNullOrEmpty(resultModel.ErrorMessage) ? Core.GetExceptionMessage(exception, true) : resultModel.ErrorMessage;
+        }
     }
 }

@@ -19,7 +19,7 @@ namespace SolroTec.Controllers
 
     using ICSharpCode.SharpZipLib.Zip;
 
-    using SolroTec.Logging;
+    using Cyrarix.Common.Logging;
 
     /// <summary>
     /// Farm administration endpoints. Every action with a try block follows the same pattern: an

@@ -1,4 +1,4 @@
-using CCSREST.Logging;
+using Cyrarix.Common.Logging;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using Cyrarix.Common.Helpers.Native;

@@ -1,4 +1,4 @@
-using CCSREST.Logging;
+using Cyrarix.Common.Logging;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.DTOs.Extensions;
 using Cyrarix.Common.Enums;
@@ -10,7 +10,6 @@ using Cyrarix.Common.Services.Interfaces;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Models.Enums;
 using Cyrarix.CCSWeb.Common;
-using Cyrarix.CCSWeb.Common.Helpers;
 using System;
 using System.Security.Permissions;
 using System.ServiceModel.Activation;
@@ -66,7 +65,7 @@ namespace CCSREST.Services
                 model.ExternalUrl = ExternalUrl;
                 model.EMail = EMail;
                 model.Step = Step;
-                var handle = (IntPtr)HttpContext.Current.Session["CCSUserHandle"];
+                var handle = (IntPtr)(HttpContext.Current.Session["CCSUserHandle"] ?? IntPtr.Zero);
                 var configModel = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, handle);
                 var result = farmManagementService.TpmpsRegistration(model, configModel);
                 response.Value = result.ToString();

@@ -7,6 +7,7 @@ using Cyrarix.Common.Services.Interfaces;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Threading;
 using Cyrarix.Common.ViewModels;
+using Cyrarix.Common.ViewModels.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,9 +19,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Xml.Linq;
-using CCSREST.Logging;
+using Cyrarix.Common.Logging;
 using Cyrarix.Common.Management.User;
-using Cyrarix.Common.Helpers.Errorlog.Ccslogging;
 
 namespace CCSREST.Services
 {
@@ -79,9 +79,7 @@ namespace CCSREST.Services
             {
                 UsersImportModel usersImportModel = XMLConverter.FromXElement<UsersImportModel>(xmlUserIdList);
                 var userIds = usersImportModel.UserIds;
-                // The cast throws when the session holds no handle. The outer catch turns that
-                // into an error message.
-                nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+                nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
                 var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle); ;
 
                 // UPN and DOMAIN\name entries become SIDs here, and entries that cannot be
@@ -236,7 +234,7 @@ namespace CCSREST.Services
             {
                 UsersRemoveModel removeModel = XMLConverter.FromXElement<UsersRemoveModel>(xmlUserIdList);
                 string[] userIds = removeModel.UserIds;
-                nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+                nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
                 var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle); ;
 
                 userIds = ConvertUpnToSid(userIds, multiTenancyConfig);
@@ -374,7 +372,7 @@ namespace CCSREST.Services
 
             ResponseModel response = new ResponseModel();
             WindowsImpersonationContext context = null;
-            nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+            nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
             var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
             try
             {
@@ -528,7 +526,7 @@ namespace CCSREST.Services
                 // cached entries.
                 userManagementService.ResetCache();
 
-                nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+                nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
                 var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
 
                 if (userSyncModel.SyncMailAddresses)
@@ -600,9 +598,9 @@ namespace CCSREST.Services
             logger.Trace("GetSettings ... entering");
 
             ResponseModel response = new ResponseModel();
-            // These lines run outside the try block, so a missing session handle surfaces as a
-            // service fault instead of an ErrorMessage.
-            nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+            // These lines run outside the try block, so a failure here surfaces as a service
+            // fault instead of an ErrorMessage.
+            nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
             var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
 
             userManagementService.CleanUpMarkedForRemovalUsers();
@@ -662,7 +660,7 @@ namespace CCSREST.Services
             ResponseModel response = new ResponseModel();
             try
             {
-                nint sessionHandle = (nint)HttpContext.Current.Session["CCSUserHandle"];
+                nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
                 var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
                 SetUserSettingsDto newSettings = XMLConverter.FromXElement<SetUserSettingsDto>(dalroToSettingsModel);
 
@@ -751,6 +749,74 @@ namespace CCSREST.Services
                 logger.Trace("SetSettings ... leaving");
             }
             return XMLConverter.ToXElement(response);
+        }
+
+        /// <summary>
+        /// One page of users for Get-TPUser. The state filters go into the AD LDS query, so the
+        /// page and its counts take only matching users. The page is returned HTML-encoded, as
+        /// the client decodes it before parsing.
+        /// </summary>
+        [WebInvoke(Method = "POST", UriTemplate = "/DalroTo/GetTPUsers", RequestFormat = WebMessageFormat.Xml, ResponseFormat = WebMessageFormat.Xml, BodyStyle = WebMessageBodyStyle.Bare)]
+        public XElement GetTPUsers(XElement xmlUserFilter)
+        {
+            logger.Trace("GetTPUsers ... entering");
+
+            ResponseModel response = new ResponseModel();
+            try
+            {
+                GetUserFilterModel filter = XMLConverter.FromXElement<GetUserFilterModel>(xmlUserFilter);
+                nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
+                var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
+
+                var userFilterModel = new UserFilterModel(string.Empty, null);
+                userFilterModel.AnalyzeFilter();
+                userFilterModel.AdamFilter = $"(&{userFilterModel.AdamFilter}{GetUserStateFilter(filter)})";
+
+                PagedDataModel<UserDomainModel> users = userManagementService.GetUsers(filter.PageIndex, filter.ItemsPerPage, userFilterModel, multiTenancyConfig);
+                var page = new PagedDataModel<UserViewModel>
+                {
+                    Data = users.Data.Select(user => user.ToViewModel()).ToList(),
+                    PageIndex = users.PageIndex,
+                    PagesCount = users.PagesCount,
+                    TotalCount = users.TotalCount
+                };
+                response.Value = HttpUtility.HtmlEncode(XMLConverter.ConvertObjectToXmlString(page));
+            }
+            catch (Exception ex)
+            {
+                logger.ErrorException(string.Empty, ex);
+                response.ErrorMessage = GlobalFunctions.FillErrorMessageByException(ex);
+            }
+            finally
+            {
+                logger.Trace("GetTPUsers ... leaving");
+            }
+            return XMLConverter.ToXElement(response);
+        }
+
+        /// <summary>
+        /// The AD LDS filter for the user states asked for. A user is blocked while its seat is,
+        /// that is for 28 days after it was enabled (as the user entry's IsBlocked); enabled users
+        /// are under-licensed while the licence server reports users enabled without licences.
+        /// </summary>
+        private string GetUserStateFilter(GetUserFilterModel filter)
+        {
+            string enabled = $"({ActiveDirectoryUserProperties.DalroTo}=TRUE)";
+            string blocked = $"({ActiveDirectoryUserProperties.DalroToTime}>={DateTime.UtcNow.AddDays(-28):yyyyMMddHHmmss}.0Z)";
+            string stateFilter = string.Empty;
+            if (filter.IsEnabled != null)
+            {
+                stateFilter += filter.IsEnabled.Value ? enabled : $"(!{enabled})";
+            }
+            if (filter.IsBlocked != null)
+            {
+                stateFilter += filter.IsBlocked.Value ? blocked : $"(!{blocked})";
+            }
+            if (filter.Underlicensed)
+            {
+                stateFilter += licenseManager.GetLicenseUsage().UserActivatedButNoLicenses ? enabled : "(!(objectClass=*))";
+            }
+            return stateFilter;
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ namespace CCSAdminFramework.Controllers
     using Cyrarix.Common;
     using Cyrarix.Common.Models;
     using CCSAdminFramework.Infrastructure;
-    using CCSAdminFramework.Logging;
+    using Cyrarix.Common.Logging;
     using CCSAdminFramework.Models;
     using CCSAdminFramework.Services.Interfaces;
 

@@ -995,7 +995,7 @@ namespace Cyrarix.Common.Services
 					sb.Append($"(|({ActiveDirectoryUserProperties.SecurityIdentifier}={userIds[0]?.EscapeLdapSearchFilter()}))");
 				}
 
-				var userFilter = $"(&(objectClass={ActiveDirectoryUsersAndGroupsProperties.UserClass})({sb}))";
+				var userFilter = $"(&(objectClass={ActiveDirectoryUsersAndGroupsProperties.UserClass}){sb})";
 				logger.Trace("Created AD search filter: " + userFilter);
 
 				var settings = repository.UserStore.GetUsers(userFilter).Select(x => x.ToDomain()).ToDalroToSettingsModel().ToList();

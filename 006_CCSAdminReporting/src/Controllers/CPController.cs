@@ -1,8 +1,6 @@
 using Cyrarix.Common;
 using Cyrarix.Common.ExceptionHandling;
-using Cyrarix.Common.LocalizationResources;
 using Cyrarix.Common.Models;
-using Cyrarix.Common.ServiceProxy;
 
 using System;
 using System.IO;
@@ -12,7 +10,7 @@ using System.Reflection;
 
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using CCSAdminReporting.Logging;
+using Cyrarix.Common.Logging;
 
 namespace CCSAdminReporting.Controllers
 {
@@ -105,7 +103,7 @@ namespace CCSAdminReporting.Controllers
             {
 		        // "as" yields null when this session has uploaded nothing. File then throws
 		        // ArgumentNullException, and the catch path answers instead.
-		        return File(Session[ImageSessionKey] as byte[], "data:image/png", "report.png");			    
+		        return File(Session[ImageSessionKey] as byte[], "image/png", "report.png");			    
             }
             catch (Exception ex)
             {
@@ -201,7 +199,7 @@ namespace CCSAdminReporting.Controllers
             {
 		        // Reads the same session image as the PNG export, so the null handling is the
 		        // same.
-		        return File(GetPdf(Session[ImageSessionKey] as byte[]).GetBuffer(), "application/pdf", "report.pdf");
+		        return File(GetPdf(Session[ImageSessionKey] as byte[]).ToArray(), "application/pdf", "report.pdf");
             }
             catch (Exception ex)
             {

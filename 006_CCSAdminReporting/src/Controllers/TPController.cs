@@ -4,6 +4,7 @@ using Cyrarix.Common.Services.Interfaces;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Models.Enums;
 using CCSAdminReporting.Services.Interfaces;
+using Cyrarix.Common.Logging;
 using CCSAdminReporting.ViewModel;
 using CCSAdminReporting.ViewModel.Extensions;
 using System;
@@ -31,7 +32,7 @@ namespace CCSAdminReporting.Controllers
             this.reportingService = reportingService;
         }
 
-        private static readonly CCSAdminReporting.Logging.ILog logger = CCSAdminReporting.Logging.LogProvider.GetCurrentClassLogger();
+        private static readonly Cyrarix.Common.Logging.ILog logger = Cyrarix.Common.Logging.LogProvider.GetCurrentClassLogger();
 
         #region Console Actions
 

@@ -4,6 +4,7 @@ using Cyrarix.Common.Services.Interfaces;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Models.Enums;
 using CCSAdminReporting.Services.Interfaces;
+using Cyrarix.Common.Logging;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,7 +17,7 @@ namespace CCSAdminReporting.Services
 {
     public class AdminReportingService : IAdminReportingService
     {
-        private static readonly CCSAdminReporting.Logging.ILog logger = CCSAdminReporting.Logging.LogProvider.GetCurrentClassLogger();
+        private static readonly Cyrarix.Common.Logging.ILog logger = Cyrarix.Common.Logging.LogProvider.GetCurrentClassLogger();
 
 
         /// <summary>

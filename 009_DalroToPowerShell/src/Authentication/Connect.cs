@@ -2,7 +2,7 @@ using Cyrarix.Common;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using DalroTo.PowerShell.Resources;
 using DalroTo.PowerShell.ViewModels;
 using System.Management.Automation;

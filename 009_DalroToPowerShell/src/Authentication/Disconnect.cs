@@ -1,5 +1,5 @@
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using DalroTo.PowerShell.Resources;
 using DalroTo.PowerShell.ViewModels;
 using System.Management.Automation;

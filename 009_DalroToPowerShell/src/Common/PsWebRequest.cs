@@ -1,7 +1,7 @@
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using Cyrarix.Common.Models;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using System;
 using System.IO;
 using System.Management.Automation;

@@ -5,7 +5,7 @@ using System.Threading;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using DalroTo.PowerShell.ViewModels;
 
 namespace DalroTo.PowerShell.Users

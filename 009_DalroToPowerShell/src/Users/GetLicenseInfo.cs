@@ -1,7 +1,7 @@
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using DalroTo.PowerShell.ViewModels;
 using DalroTo.PowerShell.ViewModels.Extensions;
 using System.IO;

@@ -8,7 +8,7 @@ using Cyrarix.Common.Helpers;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.ViewModels;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 
 namespace DalroTo.PowerShell.Users
 {

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 using DalroTo.PowerShell.ViewModels.Extensions;
 
 namespace DalroTo.PowerShell.Users

@@ -2,7 +2,7 @@ using System.Management.Automation;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 
 namespace DalroTo.PowerShell.Users
 {

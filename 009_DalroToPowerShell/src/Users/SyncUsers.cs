@@ -7,7 +7,7 @@ using Cyrarix.Common.Services.Models;
 using DalroTo.PowerShell.ViewModels;
 using DalroTo.PowerShell.ViewModels.Extensions;
 using DalroTo.PowerShell.Common;
-using DalroTo.PowerShell.Logging;
+using Cyrarix.Common.Logging;
 
 namespace DalroTo.PowerShell.Users
 {

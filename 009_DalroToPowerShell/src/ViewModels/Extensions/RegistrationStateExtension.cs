@@ -1,6 +1,4 @@
 using Cyrarix.Common.DTOs;
-using Cyrarix.Common.DTOs.Authentication;
-using Cyrarix.Common.DTOs.MobilePrinting;
 
 namespace DalroTo.PowerShell.ViewModels.Extensions
 {
