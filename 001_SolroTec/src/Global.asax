@@ -1,0 +1,1 @@
+<%@ Application Inherits="SolroTec.Global" Language="C#" %>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="CCSREST.Global" Language="C#" %>

@@ -1,0 +1,1 @@
+<%@ Application Inherits="CCSAdminReporting.Global" Language="C#" %>

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using CCSAdminReporting.Controllers;
+using Cyrarix.Common.Models;
+using Cyrarix.Common.Services.Models;
+using Cyrarix.Common.Services.Models.Enums;
+using Xunit;
+
+namespace CCSAdminReporting.Tests
+{
+    /// <summary>
+    /// The controllers as the app's own container (Global) builds them, with a session of their own.
+    /// </summary>
+    public class ControllerTests : IClassFixture<AppFixture>
+    {
+        // A 1x1 PNG.
+        private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
+
+        private readonly AppFixture app;
+
+        public ControllerTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        private T Resolve<T>() where T : Controller
+        {
+            var controller = app.Container.Resolve<T>();
+            controller.ControllerContext = new ControllerContext(new RequestContext(new FakeContext(), new RouteData()), controller);
+            return controller;
+        }
+
+        [Fact]
+        public void GetLicenseUsageOverview_LicenseServerRefuses_NoLicenseAndNoError()
+        {
+            var result = (ResultModel)Resolve<TPController>().GetLicenseUsageOverview().Data;
+
+            Assert.Null(result.ErrorMessage);
+            var usage = Assert.IsType<LicenseModel>(result.Value);
+            Assert.Equal(LicenseType.NoLicense, usage.LicenseType);
+            Assert.True(usage.UserActivatedButNoLicenses);
+            Assert.True(usage.FreeLicenses < 1);
+            Assert.Equal(3, usage.UsedLicenses);
+        }
+
+        [Fact]
+        public void UploadImage_ThenExports_GiveThePngAndAPdfHoldingIt()
+        {
+            var controller = Resolve<CPController>();
+
+            Assert.Null(((ResultModel)controller.UploadImage(Png).Data).ErrorMessage);
+
+            var image = Assert.IsType<FileContentResult>(controller.ExportReportAsImage("r"));
+            Assert.Equal("image/png", image.ContentType);
+            Assert.Equal(Convert.FromBase64String(Png), image.FileContents);
+
+            var pdf = Assert.IsType<FileContentResult>(controller.ExportReportAsPDF("r"));
+            var text = Encoding.ASCII.GetString(pdf.FileContents);
+            Assert.StartsWith("%PDF", text);
+            Assert.Contains("/Subtype/Image", text);
+            Assert.EndsWith("%%EOF\n", text);
+        }
+
+        private sealed class FakeContext : HttpContextBase
+        {
+            private readonly HttpSessionStateBase session = new FakeSession();
+
+            public override HttpSessionStateBase Session => session;
+        }
+
+        private sealed class FakeSession : HttpSessionStateBase
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public override object this[string name]
+            {
+                get { return values.TryGetValue(name, out var value) ? value : null; }
+                set { values[name] = value; }
+            }
+        }
+    }
+}
