@@ -66,6 +66,15 @@ namespace CCSAdminReporting.Tests
             Assert.EndsWith("%%EOF\n", text);
         }
 
+        [Fact]
+        public void ExportReportAsPDF_NothingUploaded_AnswersTheErrorAsText()
+        {
+            var result = Assert.IsType<FileContentResult>(Resolve<CPController>().ExportReportAsPDF("r"));
+
+            Assert.Equal("text/plain", result.ContentType);
+            Assert.NotEqual("%PDF", Encoding.ASCII.GetString(result.FileContents, 0, Math.Min(4, result.FileContents.Length)));
+        }
+
         private sealed class FakeContext : HttpContextBase
         {
             private readonly HttpSessionStateBase session = new FakeSession();

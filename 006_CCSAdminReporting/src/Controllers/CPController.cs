@@ -111,9 +111,8 @@ namespace CCSAdminReporting.Controllers
                 Core.FillResultModelByException(resultModel, ex);
             }
 
-            // Reached only after an exception. The error message is passed in as the file path of
-            // the result.
-            return new FilePathResult(resultModel.ErrorMessage, "");            		
+            // Reached only after an exception. The error message is answered as plain text.
+            return File(System.Text.Encoding.UTF8.GetBytes(resultModel.ErrorMessage ?? string.Empty), "text/plain");            		
         }
 
         [Authorize]
@@ -207,7 +206,7 @@ namespace CCSAdminReporting.Controllers
                 Core.FillResultModelByException(resultModel, ex);
             }
 
-            return new FilePathResult(resultModel.ErrorMessage, "");            		
+            return File(System.Text.Encoding.UTF8.GetBytes(resultModel.ErrorMessage ?? string.Empty), "text/plain");            		
         }
 
         [Authorize]
