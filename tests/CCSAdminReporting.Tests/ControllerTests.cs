@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Web;
@@ -7,6 +8,7 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using CCSAdminReporting.Controllers;
 using Cyrarix.Common.Models;
+using Cyrarix.Common.Models.FarmManagement;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Models.Enums;
 using Xunit;
@@ -46,6 +48,22 @@ namespace CCSAdminReporting.Tests
             Assert.True(usage.UserActivatedButNoLicenses);
             Assert.True(usage.FreeLicenses < 1);
             Assert.Equal(3, usage.UsedLicenses);
+        }
+
+        [Fact]
+        public void GetEventLogEntries_ReturnsTheConsolesErrorWrittenToTheLocalEventLog()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-tests-" + Guid.NewGuid().ToString("N")));
+            EventLog.CreateEventSource("CCSAdminReporting", "CC Licensing Console");
+            EventLog.WriteEntry("CCSAdminReporting", "report <failed>", EventLogEntryType.Error);
+
+            var result = (ResultModel)Resolve<TPController>().GetEventLogEntries(null, null).Data;
+
+            Assert.Null(result.ErrorMessage);
+            var entry = Assert.Single((List<EventLogEntriesModel>)result.Value);
+            Assert.Equal("CCSAdminReporting", entry.Source);
+            Assert.Equal("Today", entry.Period);
+            Assert.Equal("report &lt;failed&gt;", entry.ErrorDescription);
         }
 
         [Fact]

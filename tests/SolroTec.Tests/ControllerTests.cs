@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using Cyrarix.Common.ExceptionHandling;
 using Cyrarix.Common.Models;
 using Cyrarix.Common.Models.FarmManagement;
@@ -28,6 +31,19 @@ namespace SolroTec.Tests
             var server = Assert.Single((List<FarmManagementServer>)result.Value);
             Assert.Equal(Cyrarix.Common.Enums.ServerTyp.CcsServer, server.ServerTyp);
             Assert.Equal("licsrv.dalroto.local", server.Server.ServerName);
+        }
+
+        [Fact]
+        public void GetEventLogSourceEntries_ListsTheSourcesWrittenToTheLocalEventLog()
+        {
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-tests-" + Guid.NewGuid().ToString("N")));
+            EventLog.CreateEventSource("CCSAdminFramework", "CCS Management Console");
+            EventLog.WriteEntry("CCSAdminFramework", "farm check", EventLogEntryType.Error);
+
+            var result = (ResultModel)app.Container.Resolve<CPController>().GetEventLogSourceEntries().Data;
+
+            Assert.Null(result.ErrorMessage);
+            Assert.Equal(new List<string> { "CCSAdminFramework" }, result.Value);
         }
 
         [Fact]

@@ -1,0 +1,1 @@
+<%@ Application Inherits="CCSAdminFramework.Global" Language="C#" %>
