@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web.Script.Serialization;
 using System.Xml.Linq;
+using Tests.Shared;
 using Xunit;
 
 namespace CCSAdminFramework.Tests
@@ -47,7 +48,7 @@ namespace CCSAdminFramework.Tests
         [Fact]
         public void GetModulesListsTheModulesOfTheShippedCatalogue()
         {
-            var shipped = XDocument.Load(Path.Combine(WebHostFixture.Root, "004_CCSAdminFramework", "src", "App_Data", "tpscp.xml"))
+            var shipped = XDocument.Load(Path.Combine(StandIns.Root, "004_CCSAdminFramework", "src", "App_Data", "tpscp.xml"))
                 .Descendants("Module").Select(m => (string)m.Element("Id")).ToList();
 
             var result = new JavaScriptSerializer().Deserialize<ModulesResult>(Body(Get("CP/GetModules")));

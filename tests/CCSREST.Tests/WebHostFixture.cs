@@ -1,45 +1,21 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Cyrarix.Common.DTOs;
 using Cyrarix.Common.Helpers;
-using Xunit;
+using Tests.Shared;
 
 namespace CCSREST.Tests
 {
     /// <summary>
-    /// Starts stubs/webhost/start.sh (with 002 mounted at /CCREST) on free ports and its own run
-    /// folder, and stops it after the tests.
+    /// The started web host, with 002 mounted at /CCREST.
     /// </summary>
     public sealed class WebHostFixture : IDisposable
     {
-        private readonly Dictionary<string, string> environment;
-        private readonly string script;
+        private readonly WebHost host = new WebHost();
 
-        public WebHostFixture()
-        {
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "CCS.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            }
-            script = Path.Combine(root, "stubs", "webhost", "start.sh");
-            var port = FreePort();
-            environment = new Dictionary<string, string>
-            {
-                ["WEBHOST_PORT"] = port.ToString(),
-                ["WEBHOST_FCGI_PORT"] = FreePort().ToString(),
-                ["WEBHOST_RUN_DIR"] = Path.Combine(Path.GetTempPath(), "ccsrest-tests-" + port)
-            };
-            Run("start");
-            BaseUrl = $"http://127.0.0.1:{port}/CCREST/";
-        }
-
-        public string BaseUrl { get; }
+        public string BaseUrl => host.Url + "CCREST/";
 
         /// <summary>
         /// The HTTP status and, for a 200, the ResponseModel the service answered.
@@ -72,34 +48,6 @@ namespace CCSREST.Tests
             }
         }
 
-        public void Dispose()
-        {
-            Run("stop");
-        }
-
-        private void Run(string command)
-        {
-            var info = new ProcessStartInfo("bash", $"\"{script}\" {command}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var variable in environment)
-            {
-                info.EnvironmentVariables[variable.Key] = variable.Value;
-            }
-            using (var process = Process.Start(info))
-            {
-                var output = process.StandardOutput.ReadToEndAsync();
-                var errors = process.StandardError.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, $"start.sh {command}: {output.Result}{errors}");
-            }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
+        public void Dispose() => host.Dispose();
     }
 }

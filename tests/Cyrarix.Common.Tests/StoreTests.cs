@@ -5,30 +5,21 @@ using System.Linq;
 using Cyrarix.Common.Repository;
 using Cyrarix.Common.Services;
 using Cyrarix.Common.Services.Models.Enums;
+using Tests.Shared;
 using Xunit;
 
 namespace Cyrarix.Common.Tests
 {
     /// <summary>
-    /// Starts the AD LDS stand-in (stubs/adlds/start.sh, fresh seed, found above the test
-    /// assembly or in ADLDS_STUB_DIR) for the store tests and stops it afterwards.
+    /// The AD LDS stand-in for the store tests, and the repository pointed at it.
     /// </summary>
     public sealed class DirectoryFixture : IDisposable
     {
-        private readonly string runDir = Path.Combine(Path.GetTempPath(), "adlds-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string stubDir;
+        private readonly AdLdsStandIn directory = new AdLdsStandIn();
 
         public DirectoryFixture()
         {
-            stubDir = Environment.GetEnvironmentVariable("ADLDS_STUB_DIR");
-            for (var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); stubDir == null; dir = dir.Parent)
-            {
-                var candidate = Path.Combine((dir ?? throw new InvalidOperationException("stubs/adlds not found")).FullName, "stubs", "adlds");
-                stubDir = File.Exists(Path.Combine(candidate, "start.sh")) ? candidate : null;
-            }
-
-            var output = Run("start.sh");
-            Port = uint.Parse(output.Split('\n').First(line => line.StartsWith("ADLDS_PORT=")).Substring("ADLDS_PORT=".Length).Trim());
+            Port = directory.Port;
             LicenseStore = new LicenseStore();
             CclucsStore = new CclucsStore();
             Repository = new Repository.Repository(new ConfigurationService(), LicenseStore, CclucsStore, null)
@@ -45,28 +36,7 @@ namespace Cyrarix.Common.Tests
         public LicenseStore LicenseStore { get; }
         public CclucsStore CclucsStore { get; }
 
-        public void Dispose()
-        {
-            Run("stop.sh", runDir);
-        }
-
-        private string Run(string script, string argument = "")
-        {
-            var start = new ProcessStartInfo("/bin/sh", $"\"{Path.Combine(stubDir, script)}\" {argument}")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            start.EnvironmentVariables["ADLDS_RUN_DIR"] = runDir;
-            start.EnvironmentVariables["ADLDS_PORT"] = "";
-            using (var process = Process.Start(start))
-            {
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, $"{script} failed");
-                return output;
-            }
-        }
+        public void Dispose() => directory.Dispose();
     }
 
     public class StoreTests : IClassFixture<DirectoryFixture>
