@@ -51,6 +51,17 @@ namespace CCSAdminReporting.Tests
         }
 
         [Fact]
+        public void GetSubscriptionOverview_LicenseServerRefuses_OnlyTheDefaultTitle()
+        {
+            var result = (ResultModel)Resolve<TPController>().GetSubscriptionOverview().Data;
+
+            Assert.Null(result.ErrorMessage);
+            var subscription = Assert.IsType<Cyrarix.Common.Models.Reporting.SubscriptionModel>(result.Value);
+            Assert.Equal("Title_ExpireIn", subscription.SubscriptionTitle);
+            Assert.Null(subscription.SubscriptionUnitName);
+        }
+
+        [Fact]
         public void GetEventLogEntries_ReturnsTheConsolesErrorWrittenToTheLocalEventLog()
         {
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-tests-" + Guid.NewGuid().ToString("N")));
