@@ -7,6 +7,7 @@
 #
 #   start.sh [start]   (re)starts everything; prints WEBHOST_URL=... (and the AD LDS stand-in's lines)
 #   start.sh stop      stops what it started
+#   start.sh settings  only puts the settings files in place
 #
 # Environment (all optional):
 #   WEBHOST_PORT       nginx port (default 8080)
@@ -49,21 +50,24 @@ wait_for() { # what, command...
     exit 1
 }
 
-if [ "${1:-start}" = stop ]; then
-    stop
-    exit 0
-fi
-stop
-mkdir -p "$RUN/eventlog" "$RUN/tmp" "$SETTINGS"
-
-# the settings files, as the parts ship them
-for part in 002_CCSREST 004_CCSAdminFramework 001_SolroTec 006_CCSAdminReporting; do
-    for f in MainConfiguration.xml tpscp.xml NLog.config Protocol.xml; do
-        if [ -f "$ROOT/$part/src/App_Data/$f" ]; then
-            cp "$ROOT/$part/src/App_Data/$f" "$SETTINGS/$f"
-        fi
+install_settings() { # the settings files, as the parts ship them
+    mkdir -p "$SETTINGS"
+    for part in 002_CCSREST 004_CCSAdminFramework 001_SolroTec 006_CCSAdminReporting; do
+        for f in MainConfiguration.xml tpscp.xml NLog.config Protocol.xml; do
+            if [ -f "$ROOT/$part/src/App_Data/$f" ]; then
+                cp "$ROOT/$part/src/App_Data/$f" "$SETTINGS/$f"
+            fi
+        done
     done
-done
+}
+
+case "${1:-start}" in
+    stop) stop; exit 0 ;;
+    settings) install_settings; exit 0 ;;
+esac
+stop
+mkdir -p "$RUN/eventlog" "$RUN/tmp"
+install_settings
 
 if [ -x "$ADLDS/start.sh" ]; then
     ADLDS_RUN_DIR=$RUN/adlds ADLDS_CONFIG=$SETTINGS/MainConfiguration.xml "$ADLDS/start.sh"

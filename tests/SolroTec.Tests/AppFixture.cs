@@ -1,16 +1,14 @@
 using System;
-using System.IO;
 using Castle.Windsor;
 using Cyrarix.Common.Services.Interfaces;
-using Cyrarix.Common.Services;
 using Tests.Shared;
 
 namespace SolroTec.Tests
 {
     /// <summary>
-    /// The app's container as its Global builds it, over the settings the start script puts in
-    /// place (copied from 002's App_Data when missing) and a fresh AD LDS stand-in, which the
-    /// repository is pointed at; stops the stand-in afterwards.
+    /// The app's container as its Global builds it, over the settings files the web host's
+    /// script puts in place and a fresh AD LDS stand-in, which the repository is pointed at;
+    /// stops the stand-in afterwards.
     /// </summary>
     public sealed class AppFixture : IDisposable
     {
@@ -18,12 +16,7 @@ namespace SolroTec.Tests
 
         public AppFixture()
         {
-            var settings = Path.Combine(ConfigurationService.GetDefaultSettingsPathEx(), "MainConfiguration.xml");
-            if (!File.Exists(settings))
-            {
-                File.Copy(Path.Combine(StandIns.Root, "002_CCSREST", "src", "App_Data", "MainConfiguration.xml"), settings);
-            }
-
+            StandIns.RunScript("webhost/start.sh", "settings", null);
             directory = new AdLdsStandIn();
             Container = new Global().Container;
             var repository = Container.Resolve<IRepository>();
