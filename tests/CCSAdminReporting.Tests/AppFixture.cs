@@ -1,33 +1,9 @@
-using System;
-using Castle.Windsor;
-using Cyrarix.Common.Services.Interfaces;
-using Tests.Shared;
-
 namespace CCSAdminReporting.Tests
 {
     /// <summary>
-    /// The app's container as its Global builds it, over the settings files the web host's
-    /// script puts in place and a fresh AD LDS stand-in, which the repository is pointed at;
-    /// stops the stand-in afterwards.
+    /// The app's own container, as its Global builds it.
     /// </summary>
-    public sealed class AppFixture : IDisposable
+    public sealed class AppFixture : global::Tests.Shared.Apps.AppFixture<Global>
     {
-        private readonly AdLdsStandIn directory;
-
-        public AppFixture()
-        {
-            StandIns.RunScript("webhost/start.sh", "settings", null);
-            directory = new AdLdsStandIn();
-            Container = new Global().Container;
-            var repository = Container.Resolve<IRepository>();
-            repository.Protocol = "LDAP";
-            repository.ServerName = "127.0.0.1";
-            repository.ServerPort = directory.Port;
-            repository.PartitionName = "DC=dalroto,DC=local";
-        }
-
-        public IWindsorContainer Container { get; }
-
-        public void Dispose() => directory.Dispose();
     }
 }
