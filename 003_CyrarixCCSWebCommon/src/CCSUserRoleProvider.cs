@@ -15,8 +15,9 @@ namespace Cyrarix.CCSWeb.Common
     /// </summary>
     public class CCSUserRoleProvider : RoleProvider
     {
-        private const string dalrotoConfigurationAdmins = "DalroTo Configuration Admins";
-        private const string dalrotoConfigurationUsers = "DalroTo Configuration Users";
+        // The local groups' names as CCSMembershipProvider checks them.
+        private const string dalrotoConfigurationAdmins = "dalroto configuration admins";
+        private const string dalrotoConfigurationUsers = "dalroto configuration users";
 
         private static readonly ILog logger = LogProvider.GetCurrentClassLogger();
 

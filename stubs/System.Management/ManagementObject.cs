@@ -1,6 +1,7 @@
 // Stands in for System.Management's objects, searchers and collections. No WMI provider exists
-// here: a search finds nothing, an object named by path is not found, and every method call
-// answers with a failure return code. The licence server behind WMI therefore always refuses.
+// here but the registry provider (StdRegProv.cs): a search finds nothing, an object named by path
+// is not found, and every other method call answers with a failure return code. The licence server
+// behind WMI therefore always refuses.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -70,6 +71,11 @@ namespace System.Management
 
         public ManagementBaseObject InvokeMethod(string methodName, ManagementBaseObject inParameters, InvokeMethodOptions options)
         {
+            if (StdRegProv.Serves(this, methodName))
+            {
+                return StdRegProv.GetMultiStringValue(inParameters);
+            }
+
             return Failure();
         }
 

@@ -10,12 +10,15 @@
 #   ADLDS_RUN_DIR    folder for config, data, pid and log (default: a new folder under /tmp)
 #   ADLDS_PARTITION  partition DN (default DC=dalroto,DC=local)
 #   ADLDS_CONFIG     a MainConfiguration.xml whose <ServerPort> is set to the port
+#   ADLDS_MOBILE_URL the mobile print server's external URL (default: the web host's default,
+#                    http://127.0.0.1:8080, where stubs/mobileprint answers)
 # Prints ADLDS_PORT=... and ADLDS_RUN_DIR=... (eval-able); stop with stop.sh <run dir>.
 set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
 PARTITION=${ADLDS_PARTITION:-DC=dalroto,DC=local}
 RUN=${ADLDS_RUN_DIR:-$(mktemp -d /tmp/adlds.XXXXXX)}
 ADMIN_PW=${ADLDS_ADMIN_PW:-admin}
+MOBILE_URL=${ADLDS_MOBILE_URL:-http://127.0.0.1:8080}
 PORT=${ADLDS_PORT:-$(python3 -c '
 import socket
 s = socket.socket()
@@ -54,6 +57,7 @@ CONF
 RECENT=$(date -u -d '-5 days' +%Y%m%d%H%M%SZ)
 OLD=$(date -u -d '-60 days' +%Y%m%d%H%M%SZ)
 sed -e "s/@PARTITION@/$PARTITION/g" -e "s/@DC@/$DC/g" -e "s/@RECENT@/$RECENT/g" -e "s/@OLD@/$OLD/g" \
+    -e "s|@MOBILE_URL@|$MOBILE_URL|g" \
     "$HERE/seed.ldif.in" > "$RUN/seed.ldif"
 "$SLAPADD" -q -f "$RUN/slapd.conf" -l "$RUN/seed.ldif" > "$RUN/slapadd.log" 2>&1 \
     || { cat "$RUN/slapadd.log" >&2; exit 1; }

@@ -3,16 +3,20 @@
 # ASP.NET) serving every web app whose site folder (the part's src/, with bin/) is built, behind
 # nginx on 127.0.0.1, plus the AD LDS stand-in (stubs/adlds) when it is there; first it puts the
 # settings files the parts ship in App_Data where the code reads them (%ProgramData%\DalroTo\WebApps,
-# which is /usr/share/DalroTo/WebApps under Mono).
+# which is /usr/share/DalroTo/WebApps under Mono), and leaves the machine as the product's installer
+# would: the configured domain names (HKLM\SOFTWARE\DalroTo\CCS DomainNames = the AD LDS seed's
+# domain, in Mono's registry) and the product's event logs with their sources (in Mono's local
+# event log, <run dir>/eventlog). Windows sign-in is the stand-in of stubs/windows-signin, built
+# here into <run dir>/lib.
 #
 #   start.sh [start]   (re)starts everything; prints WEBHOST_URL=... (and the AD LDS stand-in's lines)
 #   start.sh stop      stops what it started
-#   start.sh settings  only puts the settings files in place
 #
 # Environment (all optional):
 #   WEBHOST_PORT       nginx port (default 8080)
 #   WEBHOST_FCGI_PORT  port between nginx and fastcgi-mono-server4 (default 9000)
-#   WEBHOST_RUN_DIR    nginx config, pid and log files, event log (default <repo>/.run/webhost)
+#   WEBHOST_RUN_DIR    nginx config, pid and log files, event log, sign-in libraries
+#                      (default <repo>/.run/webhost)
 #   WEBHOST_EXTRA_APPS more "/vpath:/site/folder" pairs, comma separated
 #   WEBHOST_SETTINGS   the settings folder (default /usr/share/DalroTo/WebApps)
 set -euo pipefail
@@ -61,16 +65,40 @@ install_settings() { # the settings files, as the parts ship them
     done
 }
 
+install_machine() { # what the installer sets up: the domain names and the event logs
+    csharp -e 'Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\DalroTo\CCS").SetValue(
+        "DomainNames", new[] { "dalroto.local" }, Microsoft.Win32.RegistryValueKind.MultiString);'
+    # Mono's local event log keeps a log as a folder holding a folder per source, the log's own
+    # name among them (its EventLog.CreateEventSource refuses two logs that share the first eight
+    # characters, as "Cyrarix ActiveSync Proxy" and "Cyrarix Server" do, so the folders are made
+    # here as the installer makes the logs itself).
+    local log
+    for log in "CCS Management Console" "Cyrarix ActiveSync Proxy" "Cyrarix Server"; do
+        mkdir -p "$RUN/eventlog/$log/$log"
+    done
+    log="$RUN/eventlog/CC Licensing Console"
+    mkdir -p "$log/CC Licensing Console" "$log/CCSAdminReporting" "$log/CCSAdminUserManagement" \
+        "$log/CCSAdminFramework" "$log/CCSCommon" "$log/CCSWebCore" "$log/CCSREST"
+}
+
+build_signin() { # the Windows sign-in stand-in (advapi32's LogonUser, kernel32's CloseHandle)
+    mkdir -p "$RUN/lib"
+    gcc -shared -fPIC -o "$RUN/lib/libadvapi32.so" "$ROOT/stubs/windows-signin/advapi32.c" -lcrypt
+    gcc -shared -fPIC -o "$RUN/lib/libkernel32.so" "$ROOT/stubs/windows-signin/kernel32.c"
+}
+
 case "${1:-start}" in
     stop) stop; exit 0 ;;
-    settings) install_settings; exit 0 ;;
 esac
 stop
 mkdir -p "$RUN/eventlog" "$RUN/tmp"
 install_settings
+install_machine
+build_signin
 
 if [ -x "$ADLDS/start.sh" ]; then
-    ADLDS_RUN_DIR=$RUN/adlds ADLDS_CONFIG=$SETTINGS/MainConfiguration.xml "$ADLDS/start.sh"
+    ADLDS_RUN_DIR=$RUN/adlds ADLDS_CONFIG=$SETTINGS/MainConfiguration.xml \
+        ADLDS_MOBILE_URL=http://127.0.0.1:$PORT "$ADLDS/start.sh"
 fi
 
 apps=""
@@ -89,6 +117,9 @@ if [ -z "$apps" ]; then
     exit 1
 fi
 
+# Mono finds advapi32.dll as libadvapi32.so on LD_LIBRARY_PATH; its own config maps kernel32.dll to
+# the runtime itself, where the preloaded libkernel32.so's CloseHandle is found.
+LD_LIBRARY_PATH=$RUN/lib LD_PRELOAD=$RUN/lib/libkernel32.so \
 MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$RUN/eventlog setsid fastcgi-mono-server4 \
     --socket=tcp:127.0.0.1:"$FCGI_PORT" --applications="$apps" \
     --logfile="$RUN/fastcgi.log" --loglevels=Standard < /dev/null > "$RUN/fastcgi.out" 2>&1 &
@@ -109,6 +140,7 @@ http {
     client_max_body_size 100m;
     server {
         listen 127.0.0.1:$PORT;
+        include $ROOT/stubs/mobileprint/nginx.conf;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

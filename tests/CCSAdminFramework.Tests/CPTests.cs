@@ -6,40 +6,39 @@ using System.Net.Http;
 using System.Web.Script.Serialization;
 using System.Xml.Linq;
 using Tests.Shared;
+using Tests.Shared.Apps;
 using Xunit;
 
 namespace CCSAdminFramework.Tests
 {
     /// <summary>
-    /// The admin shell as served at /fw by the started web host.
+    /// The admin shell as served at /fw by the started web host, to anonymous callers and to the
+    /// signed-in admin.
     /// </summary>
-    public class CPTests : IClassFixture<WebHostFixture>
+    public class CPTests : IClassFixture<AdminFixture>
     {
-        public class ModulesResult
-        {
-            public List<ModuleResult> Value { get; set; }
-        }
-
         public class ModuleResult
         {
             public string Id { get; set; }
         }
 
-        private readonly WebHostFixture host;
+        private readonly AdminFixture host;
 
-        public CPTests(WebHostFixture host)
+        public CPTests(AdminFixture host)
         {
             this.host = host;
         }
 
-        private HttpResponseMessage Get(string path) => host.Client.GetAsync(host.BaseUrl + path).Result;
+        private HttpResponseMessage Get(string path) => AdminFixture.NewClient().GetAsync(host.Url + "fw/" + path).Result;
 
         private static string Body(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
 
-        private string PostLogOn(string userName, string password)
+        /// <summary>
+        /// A refused log-on shows the page again and sets no sign-in cookie.
+        /// </summary>
+        private string PostRefusedLogOn(string userName, string password)
         {
-            var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "UserName", userName }, { "Password", password } });
-            var response = host.Client.PostAsync(host.BaseUrl + "Account/LogOn?ReturnUrl=%2ffw%2fCP%2fIndex", form).Result;
+            var response = host.LogOn(AdminFixture.NewClient(), userName, password);
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.False(response.Headers.Contains("Set-Cookie") && response.Headers.GetValues("Set-Cookie").Any(c => c.StartsWith(".CCSADMIN=")));
             return Body(response);
@@ -51,7 +50,7 @@ namespace CCSAdminFramework.Tests
             var shipped = XDocument.Load(Path.Combine(StandIns.Root, "004_CCSAdminFramework", "src", "App_Data", "tpscp.xml"))
                 .Descendants("Module").Select(m => (string)m.Element("Id")).ToList();
 
-            var result = new JavaScriptSerializer().Deserialize<ModulesResult>(Body(Get("CP/GetModules")));
+            var result = new JavaScriptSerializer().Deserialize<Result<List<ModuleResult>>>(Body(Get("CP/GetModules")));
 
             var ids = result.Value.Select(m => m.Id).ToList();
             Assert.NotEmpty(shipped);
@@ -88,17 +87,29 @@ namespace CCSAdminFramework.Tests
         [Fact]
         public void LogOnWithAnEmptyUserNameShowsTheValidationMessage()
         {
-            var page = PostLogOn(string.Empty, "secret");
+            var page = PostRefusedLogOn(string.Empty, "secret");
 
             Assert.Contains("<span class=\"field-validation-error\">A domain user name (DOMAIN\\user) is required</span>", page);
         }
 
         [Fact]
-        public void LogOnIsRefusedWithoutWindowsSignIn()
+        public void TheSignedInAdminOpensTheControlPanelAndHasTheAdminRoles()
         {
-            var page = PostLogOn("DOMAIN\\admin", "secret");
+            var index = host.Admin.GetAsync(host.Url + "fw/CP/Index").Result;
+            Assert.Equal(HttpStatusCode.OK, index.StatusCode);
+            Assert.Contains("id=\"controlPanel\"", Body(index));
 
-            Assert.Contains("The user name or password is incorrect", page);
+            var roles = host.Json<Result<string[]>>("fw/CP/GetUserRoles");
+            Assert.Equal(new[] { "dalroto configuration admins", "ServerAdmin", "UserAdmin", "AppAdmin" }, roles.Value);
+        }
+
+        [Fact]
+        public void LogOnIsRefusedForAWrongPasswordAndForAnAccountInNoConfigurationGroup()
+        {
+            Assert.Contains("The user name or password is incorrect", PostRefusedLogOn(@"DALROTO\" + AdminFixture.AdminName, "wrong"));
+
+            StandIns.AddUser("tpnogroup", "S3cret!");
+            Assert.Contains("The user name or password is incorrect", PostRefusedLogOn(@"DALROTO\tpnogroup", "S3cret!"));
         }
     }
 }

@@ -1,77 +1,66 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
+using System.Net.Http;
 using System.Text;
-using System.Web;
-using System.Web.Mvc;
-using System.Web.Routing;
-using CCSAdminReporting.Controllers;
-using Cyrarix.Common.Models;
 using Cyrarix.Common.Models.FarmManagement;
+using Cyrarix.Common.Models.Reporting;
 using Cyrarix.Common.Services.Models;
 using Cyrarix.Common.Services.Models.Enums;
+using Tests.Shared.Apps;
 using Xunit;
 
 namespace CCSAdminReporting.Tests
 {
     /// <summary>
-    /// The controllers as the app's own container (Global) builds them, with a session of their own.
+    /// The app's actions as served at /CCSAdminReporting by the started web host, called by the
+    /// admin signed in at the admin shell.
     /// </summary>
-    public class ControllerTests : IClassFixture<AppFixture>
+    public class ControllerTests : IClassFixture<AdminFixture>
     {
         // A 1x1 PNG.
         private const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
 
-        private readonly AppFixture app;
+        private readonly AdminFixture host;
 
-        public ControllerTests(AppFixture app)
+        public ControllerTests(AdminFixture host)
         {
-            this.app = app;
+            this.host = host;
         }
 
-        private T Resolve<T>() where T : Controller
-        {
-            var controller = app.Container.Resolve<T>();
-            controller.ControllerContext = new ControllerContext(new RequestContext(new FakeContext(), new RouteData()), controller);
-            return controller;
-        }
+        private HttpResponseMessage Get(HttpClient client, string path) => client.GetAsync(host.Url + "CCSAdminReporting/" + path).Result;
 
         [Fact]
         public void GetLicenseUsageOverview_LicenseServerRefuses_NoLicenseAndNoError()
         {
-            var result = (ResultModel)Resolve<TPController>().GetLicenseUsageOverview().Data;
+            var result = host.Json<Result<LicenseModel>>("CCSAdminReporting/TP/GetLicenseUsageOverview");
 
             Assert.Null(result.ErrorMessage);
-            var usage = Assert.IsType<LicenseModel>(result.Value);
-            Assert.Equal(LicenseType.NoLicense, usage.LicenseType);
-            Assert.True(usage.UserActivatedButNoLicenses);
-            Assert.True(usage.FreeLicenses < 1);
-            Assert.Equal(3, usage.UsedLicenses);
+            Assert.Equal(LicenseType.NoLicense, result.Value.LicenseType);
+            Assert.True(result.Value.UserActivatedButNoLicenses);
+            Assert.True(result.Value.FreeLicenses < 1);
+            Assert.Equal(3, result.Value.UsedLicenses);
         }
 
         [Fact]
         public void GetSubscriptionOverview_LicenseServerRefuses_OnlyTheDefaultTitle()
         {
-            var result = (ResultModel)Resolve<TPController>().GetSubscriptionOverview().Data;
+            var result = host.Json<Result<SubscriptionModel>>("CCSAdminReporting/TP/GetSubscriptionOverview");
 
             Assert.Null(result.ErrorMessage);
-            var subscription = Assert.IsType<Cyrarix.Common.Models.Reporting.SubscriptionModel>(result.Value);
-            Assert.Equal("Title_ExpireIn", subscription.SubscriptionTitle);
-            Assert.Null(subscription.SubscriptionUnitName);
+            Assert.Equal("Title_ExpireIn", result.Value.SubscriptionTitle);
+            Assert.Null(result.Value.SubscriptionUnitName);
         }
 
         [Fact]
-        public void GetEventLogEntries_ReturnsTheConsolesErrorWrittenToTheLocalEventLog()
+        public void GetEventLogEntries_ReturnsAnErrorWrittenToTheLicensingConsolesLog()
         {
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-tests-" + Guid.NewGuid().ToString("N")));
-            EventLog.CreateEventSource("CCSAdminReporting", "CC Licensing Console");
-            EventLog.WriteEntry("CCSAdminReporting", "report <failed>", EventLogEntryType.Error);
+            host.WriteEventLogEntry("CCSAdminReporting", "report <failed>", EventLogEntryType.Error);
 
-            var result = (ResultModel)Resolve<TPController>().GetEventLogEntries(null, null).Data;
+            var result = host.Json<Result<List<EventLogEntriesModel>>>("CCSAdminReporting/TP/GetEventLogEntries");
 
             Assert.Null(result.ErrorMessage);
-            var entry = Assert.Single((List<EventLogEntriesModel>)result.Value);
+            var entry = Assert.Single(result.Value);
             Assert.Equal("CCSAdminReporting", entry.Source);
             Assert.Equal("Today", entry.Period);
             Assert.Equal("report &lt;failed&gt;", entry.ErrorDescription);
@@ -80,16 +69,15 @@ namespace CCSAdminReporting.Tests
         [Fact]
         public void UploadImage_ThenExports_GiveThePngAndAPdfHoldingIt()
         {
-            var controller = Resolve<CPController>();
+            var upload = host.Json<Result<object>>("CCSAdminReporting/CP/UploadImage", new Dictionary<string, string> { { "imageData", Png } });
+            Assert.Null(upload.ErrorMessage);
 
-            Assert.Null(((ResultModel)controller.UploadImage(Png).Data).ErrorMessage);
+            var image = Get(host.Admin, "CP/ExportReportAsImage?reportName=r");
+            Assert.Equal("image/png", image.Content.Headers.ContentType.MediaType);
+            Assert.Equal(Convert.FromBase64String(Png), image.Content.ReadAsByteArrayAsync().Result);
 
-            var image = Assert.IsType<FileContentResult>(controller.ExportReportAsImage("r"));
-            Assert.Equal("image/png", image.ContentType);
-            Assert.Equal(Convert.FromBase64String(Png), image.FileContents);
-
-            var pdf = Assert.IsType<FileContentResult>(controller.ExportReportAsPDF("r"));
-            var text = Encoding.ASCII.GetString(pdf.FileContents);
+            var pdf = Get(host.Admin, "CP/ExportReportAsPDF?reportName=r");
+            var text = Encoding.ASCII.GetString(pdf.Content.ReadAsByteArrayAsync().Result);
             Assert.StartsWith("%PDF", text);
             Assert.Contains("/Subtype/Image", text);
             Assert.EndsWith("%%EOF\n", text);
@@ -98,28 +86,14 @@ namespace CCSAdminReporting.Tests
         [Fact]
         public void ExportReportAsPDF_NothingUploaded_AnswersTheErrorAsText()
         {
-            var result = Assert.IsType<FileContentResult>(Resolve<CPController>().ExportReportAsPDF("r"));
+            // A session of its own, with no image uploaded.
+            var client = AdminFixture.NewClient();
+            host.LogOn(client, @"DALROTO\" + AdminFixture.AdminName, AdminFixture.AdminPassword);
 
-            Assert.Equal("text/plain", result.ContentType);
-            Assert.NotEqual("%PDF", Encoding.ASCII.GetString(result.FileContents, 0, Math.Min(4, result.FileContents.Length)));
-        }
+            var result = Get(client, "CP/ExportReportAsPDF?reportName=r");
 
-        private sealed class FakeContext : HttpContextBase
-        {
-            private readonly HttpSessionStateBase session = new FakeSession();
-
-            public override HttpSessionStateBase Session => session;
-        }
-
-        private sealed class FakeSession : HttpSessionStateBase
-        {
-            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-            public override object this[string name]
-            {
-                get { return values.TryGetValue(name, out var value) ? value : null; }
-                set { values[name] = value; }
-            }
+            Assert.Equal("text/plain", result.Content.Headers.ContentType.MediaType);
+            Assert.DoesNotContain("%PDF", result.Content.ReadAsStringAsync().Result);
         }
     }
 }

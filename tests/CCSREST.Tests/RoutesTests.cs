@@ -67,18 +67,6 @@ namespace CCSREST.Tests
         }
 
         [Fact]
-        public void GetTPUsers_first_page_of_enabled_users()
-        {
-            var filter = new GetUserFilterModel { IsEnabled = true, PageIndex = 1, ItemsPerPage = 1500 };
-            var (status, response) = host.Send("POST", "User/DalroTo/GetTPUsers", XMLConverter.ConvertObjectToXmlString(filter));
-            Assert.Equal(HttpStatusCode.OK, status);
-            // No domain can be discovered here (the WMI stand-in refuses the DomainNames registry
-            // read), and the user service needs the domains before it pages.
-            Assert.False(response.Success);
-            Assert.Contains("DomainNames", response.ErrorMessage);
-        }
-
-        [Fact]
         public void Unknown_path_under_a_route_is_not_found()
         {
             Assert.Equal(HttpStatusCode.NotFound, host.Send("GET", "User/DalroTo/Nothing").Status);

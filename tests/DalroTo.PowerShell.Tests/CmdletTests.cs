@@ -16,15 +16,22 @@ namespace DalroTo.PowerShell.Tests
         }
 
         [Fact]
-        public void Connect_then_licence_info_and_enabled_users()
+        public void Connect_then_licence_info_and_the_enabled_and_disabled_users()
         {
-            var output = host.Pwsh($"(Connect-TP -TPUrl {host.Url} -PSCredential $c).Message; 'licence: ' + (Get-TPLicenseInfo).LicenseType; 'users: ' + @(Get-TPUser -IsEnabled $true).Count");
+            var output = host.Pwsh($"(Connect-TP -TPUrl {host.Url} -PSCredential $c).Message; 'licence: ' + (Get-TPLicenseInfo).LicenseType; 'enabled: ' + ((Get-TPUser -IsEnabled $true).DisplayName -join ','); 'disabled: ' + ((Get-TPUser -IsEnabled $false).DisplayName -join ',')");
             Assert.Contains("Connect was successful.", output);
             // the licence server behind WMI refuses here
             Assert.Contains("licence: NoLicense", output);
-            // no domain can be discovered here, so the user service fails before it pages and the
-            // cmdlet writes no users (it only logs the failure)
-            Assert.Contains("users: 0", output);
+            // the users of the configured domain (DomainNames), from AD LDS
+            Assert.Contains("enabled: Alice Enabled,Bob Recent,Dave Marked", output);
+            Assert.Contains("disabled: Carol Disabled", output);
+        }
+
+        [Fact]
+        public void Synchronize_to_the_mobile_print_server()
+        {
+            var output = host.Pwsh($"Connect-TP {host.Url} $c | Out-Null; Set-SynchronizeToTPNS -Verbose 4>&1");
+            Assert.Contains("Synchronize result: TPNSSyncUsers succeeded.", output);
         }
 
         [Fact]

@@ -1,57 +1,53 @@
-using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using Cyrarix.Common.ExceptionHandling;
-using Cyrarix.Common.Models;
 using Cyrarix.Common.Models.FarmManagement;
-using SolroTec.Controllers;
+using Tests.Shared.Apps;
 using Xunit;
 
 namespace SolroTec.Tests
 {
     /// <summary>
-    /// CPController as the app's own container (Global) builds it.
+    /// The app's actions as served at /SolroTec by the started web host, called by the admin
+    /// signed in at the admin shell.
     /// </summary>
-    public class ControllerTests : IClassFixture<AppFixture>
+    public class ControllerTests : IClassFixture<AdminFixture>
     {
-        private readonly AppFixture app;
+        private readonly AdminFixture host;
 
-        public ControllerTests(AppFixture app)
+        public ControllerTests(AdminFixture host)
         {
-            this.app = app;
+            this.host = host;
         }
 
         [Fact]
         public void GetCyrarixServer_ListsTheSeededLicenseServer()
         {
-            var result = (ResultModel)app.Container.Resolve<CPController>().GetCyrarixServer(null).Data;
+            var result = host.Json<Result<List<FarmManagementServer>>>("SolroTec/CP/GetCyrarixServer");
 
             Assert.Null(result.ErrorMessage);
-            var server = Assert.Single((List<FarmManagementServer>)result.Value);
+            var server = Assert.Single(result.Value);
             Assert.Equal(Cyrarix.Common.Enums.ServerTyp.CcsServer, server.ServerTyp);
             Assert.Equal("licsrv.dalroto.local", server.Server.ServerName);
         }
 
         [Fact]
-        public void GetEventLogSourceEntries_ListsTheSourcesWrittenToTheLocalEventLog()
+        public void GetEventLogSourceEntries_ListsTheSourceOfAnEntryWrittenToTheConsolesLog()
         {
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetTempPath(), "eventlog-tests-" + Guid.NewGuid().ToString("N")));
-            EventLog.CreateEventSource("CCSAdminFramework", "CCS Management Console");
-            EventLog.WriteEntry("CCSAdminFramework", "farm check", EventLogEntryType.Error);
+            host.WriteEventLogEntry("CCS Management Console", "farm check", EventLogEntryType.Error);
 
-            var result = (ResultModel)app.Container.Resolve<CPController>().GetEventLogSourceEntries().Data;
+            var result = host.Json<Result<List<string>>>("SolroTec/CP/GetEventLogSourceEntries");
 
             Assert.Null(result.ErrorMessage);
-            Assert.Equal(new List<string> { "CCSAdminFramework" }, result.Value);
+            Assert.Equal(new List<string> { "CCS Management Console" }, result.Value);
         }
 
         [Fact]
         public void SetEventLogSyncServiceConfig_EmptyUserName_AnswersWithTheError()
         {
-            var model = new EventLogSyncServiceModel { StartName = string.Empty, Password = "secret" };
+            var form = new Dictionary<string, string> { { "StartName", string.Empty }, { "Password", "secret" } };
 
-            var result = (ResultModel)app.Container.Resolve<CPController>().SetEventLogSyncServiceConfig(model).Data;
+            var result = host.Json<Result<object>>("SolroTec/CP/SetEventLogSyncServiceConfig", form);
 
             Assert.EndsWith(((int)AdException.ErrorCodes.CANT_VERIFY_IIS_USER).ToString("D4"), result.ErrorCode);
         }

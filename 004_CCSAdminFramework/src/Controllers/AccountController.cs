@@ -2,6 +2,8 @@ namespace CCSAdminFramework.Controllers
 {
     using CCSAdminFramework.Models;
     using CCSAdminFramework.Resources;
+    using Cyrarix.CCSWeb.Common;
+    using Cyrarix.Common.Helpers.Native;
     using Cyrarix.Common.Logging;
 
     using System;
@@ -10,7 +12,8 @@ namespace CCSAdminFramework.Controllers
 
     /// <summary>
     /// The forms log-on page the [Authorize] actions send an anonymous caller to. The user is
-    /// checked by the membership provider (CCSMembershipProvider in Web.config).
+    /// logged on to Windows, and its logon handle kept in the session for the membership and role
+    /// checks (CCSMembershipProvider, CCSUserRoleProvider), as the REST service's Auth does.
     /// </summary>
     public class AccountController : Controller
     {
@@ -53,20 +56,20 @@ namespace CCSAdminFramework.Controllers
         }
 
         /// <summary>
-        /// A membership provider that fails (the Windows sign-in it needs is missing) refuses the
-        /// log-on like wrong credentials; the failure is logged.
+        /// A user Windows does not log on is refused before the membership provider is asked.
         /// </summary>
         private bool ValidateUser(LogOnModel model)
         {
-            try
+            IntPtr userHandle;
+            var userName = LocalGroups.ConvertNameWithSlashes(model.UserName);
+            if (!Advapi32.LogonUser(userName, null, model.Password, Advapi32.LogonType.LOGON32_LOGON_BATCH,
+                Advapi32.ProviderType.LOGON32_PROVIDER_DEFAULT, out userHandle))
             {
-                return Membership.ValidateUser(model.UserName, model.Password);
-            }
-            catch (Exception e)
-            {
-                logger.ErrorException(string.Empty, e);
                 return false;
             }
+
+            this.Session.Add("CCSUserHandle", userHandle);
+            return new CCSMembershipProvider().ValidateUser(userName, model.Password);
         }
 
         public ActionResult LogOff()

@@ -154,7 +154,17 @@ namespace Cyrarix.Common.Repository
                 }
 
                 logger.Info($"Filter: {searcher.Filter}");
-                return searcher.FindAll();
+                var results = searcher.FindAll();
+
+                // Under Mono every result's entry (GetDirectoryEntry) shares the search's
+                // connection, and disposing one closes it for the rest: their properties are read
+                // now, while it is open.
+                foreach (SearchResult result in results)
+                {
+                    _ = result.GetDirectoryEntry().Properties.Count;
+                }
+
+                return results;
             }
             finally
             {
