@@ -35,6 +35,15 @@ namespace DalroTo.PowerShell.Tests
         }
 
         [Fact]
+        public void Sync_shows_the_server_error_on_the_error_stream()
+        {
+            var output = host.Pwsh($"Connect-TP {host.Url} $c | Out-Null; Sync-TPUsers -ErrorVariable e -ErrorAction SilentlyContinue; 'error: ' + $e[0]");
+            // the server reads the users and ends at the licence server's refusal
+            Assert.Contains("error: One or more errors occurred.", output);
+            Assert.Contains("WMIException", output);
+        }
+
+        [Fact]
         public void Settings_of_a_seeded_user_and_a_new_email()
         {
             var output = host.Pwsh($"Connect-TP {host.Url} $c | Out-Null; (Get-TPUserSettings {BobSid}).DisplayName; 'set: ' + (Set-TPUserSettings -UserID {BobSid} -EMail bob.new@dalroto.local); 'email: ' + (Get-TPUserSettings {BobSid}).EMail");

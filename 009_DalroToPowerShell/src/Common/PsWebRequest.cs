@@ -226,6 +226,12 @@ namespace DalroTo.PowerShell.Common
 
         private void HandleResponseModel(ResponseModel responseModel)
         {
+            logger.Error(responseModel.ErrorMessage);
+
+            if (PostErrorsToPipeline)
+            {
+                cmdLet.WriteError(new ErrorRecord(new Exception(responseModel.ErrorMessage), "ResponseError", ErrorCategory.NotSpecified, null));
+            }
         }
     }
 }
