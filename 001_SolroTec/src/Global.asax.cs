@@ -26,14 +26,7 @@ namespace SolroTec
 
         public IWindsorContainer Container
         {
-            get
-            {
-                if (container == null)
-                {
-                    ConfigureContainer();
-                }
-                return container;
-            }
+            get { return container; }
         }
 
         private void Application_End(object sender, EventArgs e)

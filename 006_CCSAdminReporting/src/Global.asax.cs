@@ -28,14 +28,7 @@ namespace CCSAdminReporting
 
         public IWindsorContainer Container
         {
-            get
-            {
-                if (container == null)
-                {
-                    ConfigureContainer();
-                }
-                return container;
-            }
+            get { return container; }
         }
 
         private void Application_End(object sender, EventArgs e)

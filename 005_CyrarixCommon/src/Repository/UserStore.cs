@@ -53,7 +53,7 @@ namespace Cyrarix.Common.Repository
                     properties.Add(sortProperty);
                 }
 
-                using (var results = GetUsersCollection(filter, properties))
+                using (var results = FindAll(filter, properties, null))
                 {
                     IEnumerable<SearchResult> found = results.Cast<SearchResult>().ToList();
                     if (sortProperty != null)
@@ -138,23 +138,7 @@ namespace Cyrarix.Common.Repository
             logger.Trace("GetUsersCollection ... entering");
             try
             {
-                var searcher = new DirectorySearcher(new DirectoryEntry(repository.UsersPath))
-                {
-                    Filter = string.IsNullOrEmpty(filter) ? $"(objectClass={Constants.AdLds.User.DalroToUser})" : filter,
-                    SearchScope = SearchScope.Subtree
-                };
-                if (requestedProperties != null)
-                {
-                    searcher.PropertiesToLoad.AddRange(requestedProperties.ToArray());
-                }
-
-                if (sortProperty != null)
-                {
-                    searcher.Sort = new SortOption(sortProperty, SortDirection.Ascending);
-                }
-
-                logger.Info($"Filter: {searcher.Filter}");
-                var results = searcher.FindAll();
+                var results = FindAll(filter, requestedProperties, sortProperty);
 
                 // Under Mono every result's entry (GetDirectoryEntry) shares the search's
                 // connection, and disposing one closes it for the rest: their properties are read
@@ -236,6 +220,27 @@ namespace Cyrarix.Common.Repository
         private string SidFilter(string securityIdentifier)
         {
             return $"(&(objectClass={Constants.AdLds.User.DalroToUser})({ActiveDirectoryUserProperties.SecurityIdentifier}={securityIdentifier.EscapeLdapSearchFilter()}))";
+        }
+
+        private SearchResultCollection FindAll(string filter, List<string> requestedProperties, string sortProperty)
+        {
+            var searcher = new DirectorySearcher(new DirectoryEntry(repository.UsersPath))
+            {
+                Filter = string.IsNullOrEmpty(filter) ? $"(objectClass={Constants.AdLds.User.DalroToUser})" : filter,
+                SearchScope = SearchScope.Subtree
+            };
+            if (requestedProperties != null)
+            {
+                searcher.PropertiesToLoad.AddRange(requestedProperties.ToArray());
+            }
+
+            if (sortProperty != null)
+            {
+                searcher.Sort = new SortOption(sortProperty, SortDirection.Ascending);
+            }
+
+            logger.Info($"Filter: {searcher.Filter}");
+            return searcher.FindAll();
         }
 
         private DirectoryEntry FindOne(string filter)
