@@ -46,7 +46,7 @@ namespace CCSREST
             var ctx = HttpContext.Current;
             ctx.Response.Write(xElement.ToString());
             ctx.Response.End();
-            ctx.Session.Abandon();
+            if (ctx.Session != null) ctx.Session.Abandon();
             ctx.Server.ClearError();
 
             logger.Trace("Application_Error ... leaving");
