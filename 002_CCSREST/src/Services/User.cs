@@ -243,6 +243,7 @@ namespace CCSREST.Services
                 // remove is followed by cleanup of users marked for removal.
                 if (removeModel.Undo)
                 {
+                    threadedRemove = null;
                     threadedUndoRemove = new ThreadedUndoRemove(userManagementService);
                     threadedUndoRemove.Start(userIds, sessionHandle);
                 }
