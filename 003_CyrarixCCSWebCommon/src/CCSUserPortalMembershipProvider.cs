@@ -82,8 +82,16 @@ namespace Cyrarix.CCSWeb.Common
 
             // Get windows sid of user / group
             var account = new NTAccount(username);
-            var sid = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
-            var usersid = sid.ToString();
+            string usersid;
+            try
+            {
+                var sid = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
+                usersid = sid.ToString();
+            }
+            catch (IdentityNotMappedException)
+            {
+                usersid = null;
+            }
 
             if (string.IsNullOrEmpty(usersid))
             {
