@@ -186,7 +186,12 @@ namespace Cyrarix.CCSWeb.Common
             }
             set
             {
-                SetSessionValue(ccsUserPortalUserPassword, value);
+                var context = CurrentHttpContext;
+
+                if (context.Session != null)
+                {
+                    context.Session.Add(ccsUserPortalUserPassword, CookieEncryption.Encrypt(value ?? string.Empty));
+                }
             }
         }
 
