@@ -489,9 +489,9 @@ namespace Cyrarix.Common.Helpers
             try
             {
                 // The value is read as a DWORD and then passed to Convert.ToDateTime.
-                object valueObject = this.GetValue(rootKey, subKeyPath, valueName, RegistryValueKind.DWord, null);
+                object valueObject = this.GetValue(rootKey, subKeyPath, valueName, RegistryValueKind.DWord, defaultValue);
 
-                if (valueObject == null)
+                if (valueObject == null || valueObject is DateTime)
                 {
                     logger.InfoFormat("Use default value '{0}.", defaultValue);
                     return defaultValue;
@@ -1228,13 +1228,12 @@ namespace Cyrarix.Common.Helpers
 
                 logger.InfoFormat("Get out parameter '{0}'.", valueName);
                 object retValue = outParams.GetPropertyValue(valueName);
-                // A key with no subkeys comes back as null under sNames, and that also throws
-                // here, so callers get either a non-empty array or an exception.
+                // A key with no subkeys comes back as null under sNames, which yields an empty
+                // array here.
                 if (retValue == null)
                 {
-                    string errorMessage = string.Format("The value for '{0}' is null.", valueName);
-                    logger.Error(errorMessage);
-                    throw new Exception(errorMessage);
+                    logger.InfoFormat("The value for '{0}' is null. The key has no subkeys.", valueName);
+                    return new string[0];
                 }
 
                 // The `as` conversion turns an unexpected type into a distinct error instead of an
