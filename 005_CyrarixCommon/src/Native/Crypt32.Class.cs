@@ -119,8 +119,8 @@ namespace Cyrarix.Common.Native
 
                 // Builds the lower-case prefix the subject must start with. For example, certName
                 // "Server01" gives "cn=server01", which matches the subject "CN=Server01, O=Org".
-                // The test is a prefix test, so "CN=Server01b" also matches, and the first
-                // certificate found in enumeration order is the one returned.
+                // The CN value must match in full, so "CN=Server01b" does not match, and the first
+                // matching certificate found in enumeration order is the one returned.
                 var rdn = string.Format("cn={0}", certName.ToLower());
 
                 var hCert = CertEnumCertificatesInStore(store, IntPtr.Zero);
@@ -132,7 +132,8 @@ namespace Cyrarix.Common.Native
 
                     // Both sides are lower-cased and compared ordinally. This only matches when
                     // the CN is the first RDN in the Subject string.
-                    if (x509Cert.Subject.ToLower().StartsWith(rdn, StringComparison.Ordinal))
+                    var subject = x509Cert.Subject.ToLower();
+                    if (subject == rdn || subject.StartsWith(rdn + ",", StringComparison.Ordinal))
                     {
                         return x509Cert;
                     }
