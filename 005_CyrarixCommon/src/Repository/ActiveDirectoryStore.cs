@@ -201,11 +201,18 @@ namespace Cyrarix.Common.Repository
         }
 
         // Each SID is resolved once so the user is cached and the name dictionaries are filled.
-        // The returned models are discarded, and a SID that cannot be found throws and aborts the
-        // whole call.
+        // The returned models are discarded, and a SID that cannot be found as a user, such as a
+        // nested group, is logged and skipped.
         foreach (var sidString in resultList)
         {
-          this.GetUserPrincipalBySid(sidString, multiTenancyConfig);
+          try
+          {
+            this.GetUserPrincipalBySid(sidString, multiTenancyConfig);
+          }
+          catch (AdException exception)
+          {
+            logger.WarnException(string.Empty, exception);
+          }
         }
 
         logger.Info($"{resultList.Count} user(s) added to list.");
@@ -354,7 +361,14 @@ namespace Cyrarix.Common.Repository
 
         foreach (var sidString in resultList)
         {
-          this.GetUserPrincipalBySid(sidString, multiTenancyConfig);
+          try
+          {
+            this.GetUserPrincipalBySid(sidString, multiTenancyConfig);
+          }
+          catch (AdException exception)
+          {
+            logger.WarnException(string.Empty, exception);
+          }
         }
 
         logger.Info($"{resultList.Count} user(s) added to list.");
