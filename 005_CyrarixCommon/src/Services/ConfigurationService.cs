@@ -274,7 +274,7 @@ namespace Cyrarix.Common.Services
             if (!Modules.Aspects.Exists(aspect => String.Equals(aspect.Id, cpAspect.Id)))
             {
                 Modules.Aspects.Add(cpAspect);
-                Modules.Apps.Find(app => String.Equals(app.ModuleId, cpAspect.ModuleId)).AspectIds.Add(cpAspect.Id);
+                Modules.Apps.Find(app => String.Equals(app.ModuleId, cpAspect.ModuleId, StringComparison.OrdinalIgnoreCase))?.AspectIds.Add(cpAspect.Id);
                 SaveModules();
             }
             else
@@ -289,7 +289,7 @@ namespace Cyrarix.Common.Services
             if (Modules.Aspects.Exists(aspect => String.Equals(aspect.Id, cpAspect.Id)))
             {
                 Modules.Aspects.RemoveAt(Modules.Aspects.FindIndex(aspect => String.Equals(aspect.Id, cpAspect.Id)));
-                Modules.Apps.Find(app => String.Equals(app.ModuleId, cpAspect.ModuleId)).AspectIds.Remove(cpAspect.Id);
+                Modules.Apps.Find(app => String.Equals(app.ModuleId, cpAspect.ModuleId, StringComparison.OrdinalIgnoreCase))?.AspectIds.Remove(cpAspect.Id);
                 SaveModules();
             }
             else
