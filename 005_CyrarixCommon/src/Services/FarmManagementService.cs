@@ -200,7 +200,8 @@ namespace Cyrarix.Common.Services
 		}
 		public string GetMobileServerCbRoot()
 		{
-			return repository.MobilePrintServerStore.GetMobileServer().CbRoot;
+			var mobileServer = repository.MobilePrintServerStore.GetMobileServer();
+			return mobileServer == null ? string.Empty : mobileServer.CbRoot;
 		}
 		public EventLogEntriesModel GetSyncSvcStatus()
 		{
