@@ -153,6 +153,9 @@ namespace Cyrarix.Common.Services.Threading {
             this.OnBeforeStart(ref items, ref httpResponseBase);
             this.ItemsCount = items.Length;
             if(items.Length == 0) {
+                this.threads = new Thread[0];
+                this.threadParams = new ThreadParams[0];
+                this.threadResults = new List<List<object>>();
                 logger.Info("Stop action because no items left. Filtered in On_Before_Start?!.");
                 return;
             }
@@ -211,6 +214,9 @@ namespace Cyrarix.Common.Services.Threading {
             this.ItemsCount = items.Length;
             if(items.Length == 0)
             {
+                this.threads = new Thread[0];
+                this.threadParams = new ThreadParams[0];
+                this.threadResults = new List<List<object>>();
                 logger.Info("Stop action because no items left. Filtered in On_Before_Start?!.");
                 return;
             }
