@@ -3137,7 +3137,7 @@ namespace Cyrarix.Common.Services
                             TaskScheduler = TaskScheduler.FromCurrentSynchronizationContext()
                         }, keyValuePair =>
                         {
-                            if (keyValuePair.Key.StartsWith(tmpDomain.SecurityIdentifier))
+                            if (keyValuePair.Key.StartsWith(tmpDomain.SecurityIdentifier + "-"))
                             {
                                 tempIds.TryAdd(keyValuePair.Key, keyValuePair.Value);
                             }
@@ -3165,7 +3165,7 @@ namespace Cyrarix.Common.Services
 
                         foreach (var domain in domainArray)
                         {
-                            if (domain.StatusOk && !string.IsNullOrWhiteSpace(domain.SecurityIdentifier) && keyValuePair.Key.StartsWith(domain.SecurityIdentifier))
+                            if (domain.StatusOk && !string.IsNullOrWhiteSpace(domain.SecurityIdentifier) && keyValuePair.Key.StartsWith(domain.SecurityIdentifier + "-"))
                             {
                                 tempIds.TryAdd(keyValuePair.Key, keyValuePair.Value);
                             }

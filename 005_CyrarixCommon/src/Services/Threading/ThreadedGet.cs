@@ -256,9 +256,10 @@ namespace Cyrarix.Common.Services.Threading {
                             {
                                 foreach(var domain in acTuple.Item3) {
                                     // A user is kept only if its SID begins with the SID of a
-                                    // domain whose status is OK; a blank domain SID never matches.
+                                    // domain whose status is OK, followed by a dash; a blank
+                                    // domain SID never matches.
                                     if(domain.StatusOk && !string.IsNullOrWhiteSpace(domain.SecurityIdentifier) &&
-                                       userDomainModel.SecurityIdentifier.StartsWith(domain.SecurityIdentifier)) {
+                                       userDomainModel.SecurityIdentifier.StartsWith(domain.SecurityIdentifier + "-")) {
                                         isCorrectDomain = true;
                                     }
                                 }
