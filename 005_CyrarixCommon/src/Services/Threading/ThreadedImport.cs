@@ -92,7 +92,10 @@ namespace Cyrarix.Common.Services.Threading
 
             // This blocks the caller until all chunks finish. If Cancel is called during the wait,
             // it throws OperationCanceledException.
-            Task.WaitAll(runningTasks, cts.Token);
+            using (cancellationToken.Register(Cancel))
+            {
+                Task.WaitAll(runningTasks, cts.Token);
+            }
 
             return Task.FromResult(runningTasks.SelectMany(t => t.Result));
         }
