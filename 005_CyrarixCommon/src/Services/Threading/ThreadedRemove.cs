@@ -171,9 +171,8 @@ namespace Cyrarix.Common.Services.Threading
                     if (cts.IsCancellationRequested)
                     {
                         logger.Info("Canceled by user.");
-                        // On cancellation, the whole chunk returns empty, which drops the results
-                        // of users already marked in it.
-                        return new List<Tuple<bool, ExceptionHandl.UserException>>();
+                        // On cancellation, the chunk returns the results of users already marked in it.
+                        return returnValue.ToArray();
                     }
 
                     logger.InfoFormat("Removing user '{0}'.", item);
