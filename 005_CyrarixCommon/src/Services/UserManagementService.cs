@@ -27,6 +27,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Security;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Text;
@@ -73,7 +74,6 @@ namespace Cyrarix.Common.Services
 		/// The logger used for this class.
 		/// </summary>
 		private static readonly ILog logger = LogProvider.GetCurrentClassLogger();
-		private static SearchResultCollection searchResultCollection;
 
 		private readonly IActiveDirectoryStore activeDirectoryStore;
 		private readonly ILicenseManager licenseManager;
@@ -766,7 +766,18 @@ namespace Cyrarix.Common.Services
 					Domains = GetDomains(multiTenancyConfig),
 				};
 
-				var thread = new Thread(GetUsersThreaded);
+				ExceptionDispatchInfo threadException = null;
+				var thread = new Thread(p =>
+				{
+					try
+					{
+						GetUsersThreaded(p);
+					}
+					catch (Exception ex)
+					{
+						threadException = ExceptionDispatchInfo.Capture(ex);
+					}
+				});
 				thread.Start(paramsGetUsers);
 				while (true)
 				{
@@ -774,6 +785,7 @@ namespace Cyrarix.Common.Services
 					var isFinished = thread.Join(500);
 					if (isFinished)
 					{
+						threadException?.Throw();
 						break;
 					}
 
@@ -1904,7 +1916,7 @@ namespace Cyrarix.Common.Services
 					}
 					if (string.Compare(adUser.EmailAddress, userDomainModel.EmailAddress, StringComparison.OrdinalIgnoreCase) != 0)
 					{
-						userDomainModel.DisplayName = adUser.DisplayName;
+						userDomainModel.EmailAddress = adUser.EmailAddress;
 						save = true;
 					}
 
@@ -2447,19 +2459,19 @@ namespace Cyrarix.Common.Services
 							searcherUsers.Filter = "(&(objectClass=User)(|";
 							if (!string.IsNullOrEmpty(param.SearchModel.UserPrincipalName))
 							{
-								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.UserPrincipalName + "=" + param.SearchModel.UserPrincipalName + ")";
+								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.UserPrincipalName + "=" + param.SearchModel.UserPrincipalName.EscapeLdapSearchFilter() + ")";
 							}
 							if (!string.IsNullOrEmpty(param.SearchModel.EMailAddress))
 							{
-								searcherUsers.Filter += "(mail=" + param.SearchModel.EMailAddress + ")";
+								searcherUsers.Filter += "(mail=" + param.SearchModel.EMailAddress.EscapeLdapSearchFilter() + ")";
 							}
 							if (!string.IsNullOrEmpty(param.SearchModel.DisplayName))
 							{
-								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.DisplayName + "=" + param.SearchModel.DisplayName + ")";
+								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.DisplayName + "=" + param.SearchModel.DisplayName.EscapeLdapSearchFilter() + ")";
 							}
 							if (!string.IsNullOrEmpty(param.SearchModel.LogOnName))
 							{
-								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.SamAccountName + "=" + param.SearchModel.LogOnName + ")";
+								searcherUsers.Filter += "(" + ActiveDirectoryUserProperties.SamAccountName + "=" + param.SearchModel.LogOnName.EscapeLdapSearchFilter() + ")";
 							}
 							searcherUsers.Filter += "))";
 							searcherUsers.PageSize = 1000;
@@ -3053,7 +3065,7 @@ namespace Cyrarix.Common.Services
             {
                 identity = UserImpersonation.ImpersonateAsLogedOnUser(multiTenancyConfig.SessionHandle);
 
-                searchResultCollection = repository.UserStore.GetUsersCollection(filter.AdamFilter);
+                var searchResultCollection = repository.UserStore.GetUsersCollection(filter.AdamFilter);
 
                 if (searchResultCollection == null || searchResultCollection.Count == 0)
                 {
