@@ -44,10 +44,11 @@ namespace Cyrarix.Common.ViewModels.Extensions
         /// </summary>
         public static Services.Models.UserDomainModel ToDomainModel(this UserViewModel viewModel)
         {
-            // IsBlocked is not copied back, so the domain model built here always keeps its
-            // default for it, whatever the view model holds.
+            // IsBlocked is copied back, so the domain model built here keeps the block state
+            // the view model holds.
             Services.Models.UserDomainModel userDomainModel = new Services.Models.UserDomainModel()
             {
+                IsBlocked = viewModel.IsBlocked,
                 IsMarkedForDeletion = viewModel.IsMarkedForDeletion,
                 AdditionalInformation = viewModel.AdditionalInformation,
                 DisplayName = viewModel.DisplayName,
