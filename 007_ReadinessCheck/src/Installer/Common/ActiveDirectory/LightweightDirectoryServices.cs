@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.DirectoryServices;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.ServiceProcess;
 using Installer.Common.System;
@@ -164,7 +165,7 @@ namespace Installer.Common.ActiveDirectory
 
         /// <summary>
         /// Builds one Instance per "ADAM_" service on this machine that answers on its LDAP port;
-        /// services whose RootDSE cannot be read make GetInstance throw rather than being skipped.
+        /// services whose RootDSE cannot be read are skipped.
         /// </summary>
         private static List<Instance> GetValidInstances()
         {
@@ -272,6 +273,11 @@ namespace Installer.Common.ActiveDirectory
 
                     return instance;
                 }
+            }
+            catch (COMException ex)
+            {
+                Logging.LogError(ex.Message);
+                return null;
             }
             finally
             {
