@@ -125,9 +125,10 @@ namespace Installer.Common.OS
             Logging.LogStart();
             try
             {
-                // This measures the pointer size of the current process, so a 32-bit process on a
-                // 64-bit OS reports false.
-                return (Marshal.SizeOf(typeof(IntPtr)) == 8 ? true : false);
+                // A 64-bit process implies a 64-bit OS. A 32-bit process running under WOW64 sees
+                // PROCESSOR_ARCHITEW6432 set to the native architecture.
+                return (Marshal.SizeOf(typeof(IntPtr)) == 8 ? true : false) ||
+                       !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
             }
             catch (Exception ex)
             {
