@@ -43,8 +43,8 @@ namespace Installer.Common.Objects
         public Printer() { }
 
         /// <summary>
-        /// Assigning PortName here goes through the setter, so building a Printer from spooler data
-        /// also issues a port change call for the same port.
+        /// The port is stored straight into the field, so building a Printer from spooler data
+        /// issues no port change call.
         /// </summary>
         private Printer(PrinterInfo pInfo)
         {
@@ -53,7 +53,7 @@ namespace Installer.Common.Objects
             PrinterName = pInfo.pPrinterName;
             DriverName = pInfo.pDriverName;
             PrintProcessor = pInfo.pPrintProcessor;
-            PortName = pInfo.pPortName;
+            portName = pInfo.pPortName;
             SecurityDescriptor = pInfo.pSecurityDescriptor;
             ShareName = pInfo.pShareName;
         }
@@ -185,7 +185,7 @@ namespace Installer.Common.Objects
         /// </summary>
         public static List<IPrinter> GetAllPrinters(PrinterFilter filter, string value)
         {
-            List<IPrinter> printers = GetAllPrinters();
+            List<IPrinter> printers = GetAllPrinters() ?? new List<IPrinter>();
             switch (filter)
             {
                 case PrinterFilter.DriverName:
