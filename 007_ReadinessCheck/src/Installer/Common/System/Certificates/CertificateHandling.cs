@@ -148,7 +148,7 @@ namespace Installer.Common.System.Certificates
                 store.Open(OpenFlags.ReadOnly);
 
                 X509Certificate2Collection certificates = store.Certificates.Find(
-                    X509FindType.FindByThumbprint, certificateThumbprint, true);
+                    X509FindType.FindByThumbprint, certificateThumbprint, false);
 
                 Logging.LogInfo("Found certificate " + certificates[0].FriendlyName);
 
