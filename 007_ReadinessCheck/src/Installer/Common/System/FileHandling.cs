@@ -199,27 +199,23 @@ namespace Installer.Common.System
             var xmlNodes = xmlDoc.SelectNodes($"//bind:assemblyBinding/bind:dependentAssembly/bind:assemblyIdentity[@name='{assemblyName}']", nsmgr);
             if (0 < xmlNodes.Count)
             {
-                bool returnValue = true;
+                bool returnValue = false;
                 foreach (XmlNode node in xmlNodes)
                 {
                     var currentElement = node as XmlElement;
 
-                    // Any identity with this name but another token clears the flag, so the new
-                    // entry is appended even if a matching one also exists.
+                    // Any identity with this name, token and redirect sets the flag, so the new
+                    // entry is appended only when no exact match exists.
                     if (currentElement.HasAttribute("name") && currentElement.GetAttribute("name") == assemblyName &&
                         currentElement.HasAttribute("publicKeyToken") && currentElement.GetAttribute("publicKeyToken") == assemblyPublicKeyToken)
                     {
                         var bindingRedirectElement = node.ParentNode.SelectSingleNode($"bind:bindingRedirect[@oldVersion='{bindingRedirectOldVersion}']", nsmgr) as XmlElement;
-                        if (bindingRedirectElement == null ||
-                        !bindingRedirectElement.HasAttribute("oldVersion") || bindingRedirectElement.GetAttribute("oldVersion") != bindingRedirectOldVersion ||
-                        !bindingRedirectElement.HasAttribute("newVersion") || bindingRedirectElement.GetAttribute("newVersion") != bindingRedirectNewVersion)
+                        if (bindingRedirectElement != null &&
+                        bindingRedirectElement.HasAttribute("oldVersion") && bindingRedirectElement.GetAttribute("oldVersion") == bindingRedirectOldVersion &&
+                        bindingRedirectElement.HasAttribute("newVersion") && bindingRedirectElement.GetAttribute("newVersion") == bindingRedirectNewVersion)
                         {
-                            returnValue = false;
+                            returnValue = true;
                         }
-                    }
-                    else
-                    {
-                        returnValue = false;
                     }
                 }
 
@@ -280,10 +276,8 @@ namespace Installer.Common.System
                             bindingRedirectElement.HasAttribute("oldVersion") && bindingRedirectElement.GetAttribute("oldVersion") == bindingRedirectOldVersion &&
                             bindingRedirectElement.HasAttribute("newVersion") && bindingRedirectElement.GetAttribute("newVersion") == bindingRedirectNewVersion)
                         {
-                            var runtimeXmlElement = xmlDoc.SelectSingleNode("/configuration/runtime") as XmlElement;
-                            // The "//" path searches the whole document, not only under runtime,
-                            // so this finds the first assemblyBinding anywhere.
-                            var assemblyBindingNode = runtimeXmlElement.SelectSingleNode("//bind:assemblyBinding", nsmgr);
+                            // The assemblyBinding that actually holds this dependentAssembly.
+                            var assemblyBindingNode = parentNode.ParentNode;
 
                             // When this dependentAssembly is the only child, the whole
                             // assemblyBinding element goes instead of leaving it empty. Comments
@@ -294,7 +288,7 @@ namespace Installer.Common.System
                             }
                             else
                             {
-                                runtimeXmlElement.RemoveChild(assemblyBindingNode);
+                                assemblyBindingNode.ParentNode.RemoveChild(assemblyBindingNode);
                             }
 
                             return;
