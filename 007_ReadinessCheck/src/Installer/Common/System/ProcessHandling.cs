@@ -115,7 +115,7 @@ namespace Installer.Common.System
                     {
                         // Output can only be redirected without the shell; with ShellExecute no
                         // output is captured and both messages come back empty.
-                        if (!ShellExecute)
+                        if (!ShellExecute && waitForExit)
                         {
                             Process.OutputDataReceived += (sender, e) =>
                             {
@@ -155,8 +155,7 @@ namespace Installer.Common.System
 
                         if (waitForExit)
                         {
-                            // Reading starts only when waiting; unread redirected pipes can fill
-                            // and block the child, but here the parent returns right away.
+                            // Output is only redirected when waiting, so reading starts here.
                             if (Process.StartInfo.RedirectStandardOutput)
                             {
                                 Process.BeginOutputReadLine();
