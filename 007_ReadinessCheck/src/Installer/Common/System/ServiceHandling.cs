@@ -45,6 +45,7 @@ namespace Installer.Common.System
                     catch (Exception ex)
                     {
                         Logging.LogError(ex.Message);
+                        return false;
                     }
                 }
 
@@ -93,6 +94,7 @@ namespace Installer.Common.System
                     catch (Exception ex)
                     {
                         Logging.LogError(String.Format("{0} {1}", ex.StackTrace, ex.Message));
+                        return false;
                     }
                 }
                 return true;
@@ -119,6 +121,7 @@ namespace Installer.Common.System
         {
             try
             {
+                bool success = true;
                 using (ServiceController service = new ServiceController(serviceName))
                 {
                     TimeSpan serviceTimeout = TimeSpan.FromMilliseconds(timeout);
@@ -152,6 +155,7 @@ namespace Installer.Common.System
                     catch (Exception ex)
                     {
                         Logging.LogError(ex.Message);
+                        success = false;
                     }
 
                     // Restart dependent services
@@ -171,7 +175,7 @@ namespace Installer.Common.System
                         }
                     }
                 }
-                return true;
+                return success;
             }
             catch (Exception ex)
             {
