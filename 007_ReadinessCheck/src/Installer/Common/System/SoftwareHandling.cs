@@ -69,8 +69,8 @@ namespace Installer.Common.System
             {
                 Version targetVersion = new Version(netVer);
 
-                // Bei .NET Framework Version V4 und V4.5
-                if (netVer.Equals(DotNetVersions.V4) || netVer.Equals(DotNetVersions.V45))
+                // Bei .NET Framework Version V4.x
+                if (netVer.Equals(DotNetVersions.V4) || netVer.Equals(DotNetVersions.V45) || targetVersion.Major == 4)
                 {
                     Version installedVersion = new Version(
                         RegistryEx.GetRegistryValueData<string>(
