@@ -158,6 +158,18 @@ namespace ReadinessCheck.Tests
         }
 
         [Fact]
+        public void RolesAndFeatureReadiness_ShortDismOutputIsStillReportedAsError()
+        {
+            var processes = new FakeProcesses { InstallExitCode = 87, InstallOutput = "Error: 87" };
+            var check = RolesAndFeaturesWithWebServerMissing(processes);
+
+            check.Install();
+
+            Assert.Equal(ReadinessState.Error, check.CombinedReadinessState);
+            Assert.Contains(check.AllReadinessStatesAndMessages, m => m.ErrorMessage.Contains("Error: 87"));
+        }
+
+        [Fact]
         public void ProcessHandler_PassesDismArgumentsOnAndStopsQuotes()
         {
             var handler = new ProcessHandler(log);

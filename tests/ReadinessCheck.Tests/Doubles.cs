@@ -59,13 +59,15 @@ namespace ReadinessCheck.Tests
     }
 
     /// <summary>
-    /// Get-WindowsFeature marks installed features "[X]"; DISM answers with InstallExitCode.
+    /// Get-WindowsFeature marks installed features "[X]"; DISM answers with InstallExitCode and
+    /// InstallOutput, or its usual four lines.
     /// </summary>
     internal sealed class FakeProcesses : IProcessHandler
     {
         public readonly HashSet<string> MissingFeatures = new HashSet<string>();
         public readonly List<string> Installs = new List<string>();
         public int InstallExitCode;
+        public string InstallOutput;
 
         public IEnumerable<string> GetProcessesWhichUseTheLicenseManager() => Enumerable.Empty<string>();
 
@@ -75,7 +77,7 @@ namespace ReadinessCheck.Tests
         public ProcessResult InstallRoleAndFeature(string name, string argument)
         {
             Installs.Add(argument + name);
-            var output = string.Join(Environment.NewLine, "Deployment Image Servicing and Management tool", "Error: " + InstallExitCode, "The source files could not be found.", "The DISM log file can be found at C:\\Windows\\Logs\\DISM\\dism.log");
+            var output = InstallOutput ?? string.Join(Environment.NewLine, "Deployment Image Servicing and Management tool", "Error: " + InstallExitCode, "The source files could not be found.", "The DISM log file can be found at C:\\Windows\\Logs\\DISM\\dism.log");
             return new ProcessResult { ExitCode = InstallExitCode, InformationMessage = output };
         }
     }

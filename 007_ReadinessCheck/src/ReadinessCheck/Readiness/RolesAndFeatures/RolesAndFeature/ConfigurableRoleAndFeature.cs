@@ -138,12 +138,13 @@ namespace ReadinessCheck.Readiness.RolesAndFeatures.RolesAndFeature
                     AddErrorMessageElement(Environment.NewLine);
                     ReadinessState = ReadinessState.Error;
                     // Takes the third and second lines from the end of the output as the error
-                    // text and advice; output with fewer than three non-empty lines throws
-                    // IndexOutOfRangeException here.
+                    // text and advice; shorter output is reported whole as the error text.
                     var output = result.InformationMessage.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                    AddErrorMessageElement(output[output.Length - 3]);
-                    AddInfoMessageElement(output[output.Length - 2]);
-                    Logger.LogError(output[output.Length - 3] + " " + output[output.Length - 2]);
+                    var errorText = output.Length >= 3 ? output[output.Length - 3] : String.Join(" ", output);
+                    var infoText = output.Length >= 3 ? output[output.Length - 2] : String.Empty;
+                    AddErrorMessageElement(errorText);
+                    AddInfoMessageElement(infoText);
+                    Logger.LogError(errorText + " " + infoText);
                     break;
             }
 
