@@ -102,12 +102,14 @@ namespace ReadinessCheck.Readiness.RolesAndFeatures
                     AddErrorMessageElement(Environment.NewLine);
                     ReadinessState = ReadinessState.Error;
                     // On an unknown code the third-last and second-last non-empty output lines
-                    // become the error and info text. Output with fewer than three lines throws
-                    // here, and CheckReadiness turns that into a program error.
+                    // become the error and info text. Output with fewer than three lines is
+                    // reported whole as the error text.
                     var lines = result.InformationMessage.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                    AddErrorMessageElement(lines[lines.Length - 3]);
-                    AddInfoMessageElement(lines[lines.Length - 2]);
-                    _loggingTool.LogError(lines[lines.Length - 3] + " " + lines[lines.Length - 2]);
+                    var errorText = lines.Length >= 3 ? lines[lines.Length - 3] : string.Join(" ", lines);
+                    var infoText = lines.Length >= 3 ? lines[lines.Length - 2] : string.Empty;
+                    AddErrorMessageElement(errorText);
+                    AddInfoMessageElement(infoText);
+                    _loggingTool.LogError(errorText + " " + infoText);
                     break;
             }
         }
