@@ -22,9 +22,8 @@ namespace ReadinessCheck.View.Controls.RichTextBox.Formatters
       using (var stream = new MemoryStream())
       {
         textRange.Save(stream, DataFormats.Xaml);
-        // Encoding.Default is the system ANSI code page, so the result depends on machine
-        // settings.
-        return Encoding.Default.GetString(stream.ToArray());
+        // The saved XAML is UTF-8 encoded, so it is decoded as UTF-8.
+        return Encoding.UTF8.GetString(stream.ToArray());
       }
     }
 
@@ -39,9 +38,8 @@ namespace ReadinessCheck.View.Controls.RichTextBox.Formatters
         else
         {
           var textRange = new TextRange(document.ContentStart, document.ContentEnd);
-          // Input is read as ASCII, so any non-ASCII character in the XAML becomes '?' before
-          // loading.
-          using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(text)))
+          // Input is encoded as UTF-8 before loading.
+          using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(text)))
           {
             textRange.Load(stream, DataFormats.Xaml);
           }
