@@ -94,9 +94,8 @@ namespace DalroTo.WebLauncher
 
             string tmp;
             // Passing the .msc path to explorer.exe lets the file association open it in MMC. The
-            // path is not quoted, so a folder name with spaces reaches explorer.exe as several
-            // arguments.
-            StartProcess("explorer.exe", mscPath, false, false, out tmp);
+            // path is quoted, so a folder name with spaces reaches explorer.exe as one argument.
+            StartProcess("explorer.exe", $"\"{mscPath}\"", false, false, out tmp);
         }
 
         /// <summary>
