@@ -19,7 +19,7 @@ namespace DalroTo.PowerShell.Common
         private readonly PSCmdlet cmdLet;
         private static CookieContainer cookieContainer;
         private static NetworkCredential credentials;
-        private static HttpWebRequest httpWebRequest;
+        private HttpWebRequest httpWebRequest;
         private static string restBaseUrl;
 
         public static bool PostErrorsToPipeline { get; set; }
@@ -45,7 +45,10 @@ namespace DalroTo.PowerShell.Common
             CredentialCache tmp = new CredentialCache();
             tmp.Add(httpWebRequest.RequestUri, "NTLM", credentials);
             httpWebRequest.Credentials = tmp;
-            httpWebRequest.UseDefaultCredentials = true;
+            if (credentials == null)
+            {
+                httpWebRequest.UseDefaultCredentials = true;
+            }
 
             httpWebRequest.Method = method.ToString().ToUpper();
 
@@ -63,7 +66,6 @@ namespace DalroTo.PowerShell.Common
             restBaseUrl = null;
             cookieContainer = null;
             credentials = null;
-            httpWebRequest = null;
         }
 
         public static void SetCredentials(NetworkCredential networkCredential)
