@@ -56,9 +56,11 @@ namespace DalroTo.PowerShell.Tests
         [Fact]
         public void After_Disconnect_a_cmdlet_answers_not_connected()
         {
-            var output = host.Pwsh($"Connect-TP {host.Url} $c | Out-Null; Disconnect-TP; try {{ Get-TPLicenseInfo }} catch {{ $_.Exception.Message }}");
+            var output = host.Pwsh($"Connect-TP {host.Url} $c | Out-Null; Disconnect-TP; try {{ Get-TPLicenseInfo }} catch {{ $_.Exception.Message }}; Get-TPUser -ErrorVariable e -ErrorAction SilentlyContinue; 'users: ' + $e[0]");
             Assert.Contains("Disconnect was successful.", output);
             Assert.Contains("Not connected. Please call Connect-Method first.", output);
+            // Get-TPUser writes its failure to the error stream
+            Assert.Contains("users: Not connected.", output);
         }
 
         [Fact]

@@ -117,6 +117,7 @@ namespace DalroTo.PowerShell.Users
             catch(Exception ex)
             {
                 logger.ErrorException(string.Empty, ex);
+                WriteError(new ErrorRecord(ex, "GetTPUserFailed", ErrorCategory.NotSpecified, null));
             }
             finally
             {
