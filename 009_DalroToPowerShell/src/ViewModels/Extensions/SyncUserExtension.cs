@@ -38,7 +38,7 @@ namespace DalroTo.PowerShell.ViewModels.Extensions
             switch (user.AdUserSyncStatus)
             {
                 case UserSyncStatusDto.Ok:
-                    syncUser.AdStatus = "Unknown";
+                    syncUser.AdStatus = "-";
                     break;
                 case UserSyncStatusDto.Deleted:
                     syncUser.AdStatus = "Deleted";
