@@ -56,10 +56,10 @@ wait_for() { # what, command...
 
 install_settings() { # the settings files, as the parts ship them
     mkdir -p "$SETTINGS"
-    for part in 002_CCSREST 004_CCSAdminFramework 001_SolroTec 006_CCSAdminReporting; do
+    for part in CCSREST CCSAdminFramework SolroTec CCSAdminReporting; do
         for f in MainConfiguration.xml tpscp.xml NLog.config Protocol.xml; do
-            if [ -f "$ROOT/$part/src/App_Data/$f" ]; then
-                cp "$ROOT/$part/src/App_Data/$f" "$SETTINGS/$f"
+            if [ -f "$ROOT/src/$part/App_Data/$f" ]; then
+                cp "$ROOT/src/$part/App_Data/$f" "$SETTINGS/$f"
             fi
         done
     done
@@ -102,8 +102,8 @@ if [ -x "$ADLDS/start.sh" ]; then
 fi
 
 apps=""
-for app in /CCREST:002_CCSREST /fw:004_CCSAdminFramework /SolroTec:001_SolroTec /CCSAdminReporting:006_CCSAdminReporting; do
-    site=$ROOT/${app#*:}/src
+for app in /CCREST:CCSREST /fw:CCSAdminFramework /SolroTec:SolroTec /CCSAdminReporting:CCSAdminReporting; do
+    site=$ROOT/src/${app#*:}
     if [ -d "$site/bin" ]; then
         apps="$apps,${app%%:*}:$site"
     fi
@@ -113,7 +113,7 @@ if [ -n "${WEBHOST_EXTRA_APPS:-}" ]; then
 fi
 apps=${apps#,}
 if [ -z "$apps" ]; then
-    echo "no web app is built (no <part>/src/bin)" >&2
+    echo "no web app is built (no src/<app>/bin)" >&2
     exit 1
 fi
 

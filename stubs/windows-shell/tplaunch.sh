@@ -6,7 +6,7 @@
 # explorer.exe stand-in on PATH.
 set -e
 root=$(cd "$(dirname "$0")/../.." && pwd)
-bin=$root/008_DalroToWebLauncher/src/bin/Debug
+bin=$root/src/DalroTo.WebLauncher/bin/Debug
 mkdir -p "$bin/WindowsPowerShell/v1.0"
 ln -sf "$root/stubs/windows-shell/powershell.exe" "$bin/WindowsPowerShell/v1.0/powershell.exe"
 cd "$bin"

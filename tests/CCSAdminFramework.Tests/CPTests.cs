@@ -47,7 +47,7 @@ namespace CCSAdminFramework.Tests
         [Fact]
         public void GetModulesListsTheModulesOfTheShippedCatalogue()
         {
-            var shipped = XDocument.Load(Path.Combine(StandIns.Root, "004_CCSAdminFramework", "src", "App_Data", "tpscp.xml"))
+            var shipped = XDocument.Load(Path.Combine(StandIns.Root, "src", "CCSAdminFramework", "App_Data", "tpscp.xml"))
                 .Descendants("Module").Select(m => (string)m.Element("Id")).ToList();
 
             var result = new JavaScriptSerializer().Deserialize<Result<List<ModuleResult>>>(Body(Get("CP/GetModules")));

@@ -19,7 +19,7 @@ namespace DalroTo.PowerShell.Tests
         /// </summary>
         public string Pwsh(string commands)
         {
-            var module = Path.Combine(StandIns.Root, "009_DalroToPowerShell", "src", "bin", "Debug", "DalroTo.PowerShell.dll");
+            var module = Path.Combine(StandIns.Root, "src", "DalroTo.PowerShell", "bin", "Debug", "DalroTo.PowerShell.dll");
             var script = $"$PSStyle.OutputRendering = 'PlainText'; Import-Module '{module}'; $c = New-Object PSCredential('DALROTO\\admin', (ConvertTo-SecureString 'secret' -AsPlainText -Force)); {commands}";
             return StandIns.Run("dotnet", "pwsh -NoProfile -NonInteractive -Command \"" + script.Replace("\"", "\\\"") + "\"").Output;
         }
