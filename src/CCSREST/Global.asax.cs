@@ -175,7 +175,7 @@ namespace CCSREST
         }        
 
         /// <summary>
-        /// Workaround for CCSWEB-1033: Machine.config can not be edited generally. So we change the establish value here.
+        /// Machine.config can not be edited generally. So we change the establish value here.
         /// </summary>
         public override void Init()
         {

@@ -133,7 +133,7 @@ namespace CCSREST.Services
                 // GetResults then raises the stored fault as the error message.
                 if (threadedImportTask != null && threadedImportTask.IsCompleted && threadedImportTask.IsFaulted)
                 {
-                    // According to XEN-5168 the task might be faulted and throw an exception that we can't catch.
+                    // The task might be faulted and throw an exception that we can't catch.
                     logger.Trace("Threaded import faulted -> skipping to full progress.");
                     response.Value = 100;
                 }
@@ -186,8 +186,8 @@ namespace CCSREST.Services
             ResponseModel response = new ResponseModel();
             try
             {
-                // Check if the ThreadedImport faulted and throw the exception if so.
-                // This workaround fixes XEN-5168.
+                // Check if the ThreadedImport faulted and throw the exception if so, since its
+                // fault can't be caught where the task runs.
                 if (threadedImportTask != null && threadedImportTask.IsCompleted && threadedImportTask.IsFaulted)
                 {
                     // React if ThreadedImport faulted.
