@@ -44,9 +44,7 @@ namespace Cyrarix.CCSWeb.Common
                 using (WindowsIdentity currentUser = new WindowsIdentity((IntPtr)HttpContext.Current.Session["CCSUserHandle"]))
                 {
                     WindowsPrincipal userCheck = new WindowsPrincipal(currentUser);
-                    var userisinAD = userCheck.IsInRole(@group);
-
-                    return userisinAD;
+                    return userCheck.IsInRole(@group);
                 }
             }
             catch (Exception ex)
@@ -58,8 +56,8 @@ namespace Cyrarix.CCSWeb.Common
 
         public static GroupPrincipal GetGroup(String sGroupName)
         {
-            PrincipalContext yourDc = GetPrincipalContext();
-            return GroupPrincipal.FindByIdentity(yourDc, sGroupName);
+            PrincipalContext machineContext = GetPrincipalContext();
+            return GroupPrincipal.FindByIdentity(machineContext, sGroupName);
         }
 
         public static PrincipalContext GetPrincipalContext()

@@ -9,9 +9,9 @@ namespace CCSAdminFramework.Models
     {
         public CPModuleVersionList()
         {
-            this.cpModuleVerion = new List<CPModuleVerion>();
+            this.cpModuleVerion = new List<CPModuleVersion>();
         }
 
-        public List<CPModuleVerion> cpModuleVerion { get; set; }
+        public List<CPModuleVersion> cpModuleVerion { get; set; }
     }
 }

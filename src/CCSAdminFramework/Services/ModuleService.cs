@@ -111,7 +111,7 @@ namespace CCSAdminFramework.Services
             var versionList = new CPModuleVersionList();
             foreach (var app in this.CPModel.Apps)
             {
-                versionList.cpModuleVerion.Add(new CPModuleVerion { Name = app.DisplayName ?? string.Empty });
+                versionList.cpModuleVerion.Add(new CPModuleVersion { Name = app.DisplayName ?? string.Empty });
             }
 
             logger.Trace("GetPackageVersion ... leaving");

@@ -39,8 +39,8 @@ namespace CCSREST.Services
                 if (logonmodel == null)
                     throw new ArgumentNullException("logonmodel", "No credentials supplied.");
 
-                var m = XMLConverter.FromXElement<LogOnModel>(logonmodel);
-                var userName = m.Username;
+                var logOnModel = XMLConverter.FromXElement<LogOnModel>(logonmodel);
+                var userName = logOnModel.Username;
                 if (string.IsNullOrEmpty(userName))
                     throw new ArgumentNullException("userName", "No valid username supplied.");
                 
@@ -51,17 +51,17 @@ namespace CCSREST.Services
                 }
 
                 // impersonation active
-                var domainName = m.Domainname;
+                var domainName = logOnModel.Domainname;
                 if (string.IsNullOrEmpty(domainName))
                     throw new Exception("Impersonation active, but no valid domainname supplied!");
 
-                if (string.IsNullOrEmpty(m.Password))
+                if (string.IsNullOrEmpty(logOnModel.Password))
                     throw new Exception("Impersonation active, but no password supplied!");
                 
                 logger.Info("Logon as user '" + userName + "' from domain '" + domainName + "' to get the handle for Impersonation.");
 
                 IntPtr userHandle;
-                var password = CCSTripleDes.Decrypt(m.Password);
+                var password = CCSTripleDes.Decrypt(logOnModel.Password);
                 var domainUser = userName + "@" + domainName;
                 var ccsMembershipProv = new CCSMembershipProvider();
                 var result = Advapi32.LogonUser(

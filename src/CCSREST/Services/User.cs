@@ -80,7 +80,7 @@ namespace CCSREST.Services
                 UsersImportModel usersImportModel = XMLConverter.FromXElement<UsersImportModel>(xmlUserIdList);
                 var userIds = usersImportModel.UserIds;
                 nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
-                var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle); ;
+                var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
 
                 // UPN and DOMAIN\name entries become SIDs here, and entries that cannot be
                 // resolved are dropped. The count reported below is therefore taken after this
@@ -235,7 +235,7 @@ namespace CCSREST.Services
                 UsersRemoveModel removeModel = XMLConverter.FromXElement<UsersRemoveModel>(xmlUserIdList);
                 string[] userIds = removeModel.UserIds;
                 nint sessionHandle = (nint)(HttpContext.Current.Session["CCSUserHandle"] ?? (nint)0);
-                var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle); ;
+                var multiTenancyConfig = new MultiTenancyConfigModel(configurationService.MainConfiguration.UserConfig.MultiTenancy, sessionHandle);
 
                 userIds = ConvertUpnToSid(userIds, multiTenancyConfig);
 
@@ -346,8 +346,8 @@ namespace CCSREST.Services
             {
                 if (threadedRemove != null)
                 {
-                    UserImportResultModel userReoveResult = threadedRemove.GetResults();
-                    response.Value = XMLConverter.ToXElement(userReoveResult).ToString();
+                    UserImportResultModel removeResult = threadedRemove.GetResults();
+                    response.Value = XMLConverter.ToXElement(removeResult).ToString();
                 }
 
                 Task.Run(() => repository.CclucsStore.SyncCclucsAsync()).Wait();
@@ -537,20 +537,20 @@ namespace CCSREST.Services
                     AdSyncProtocolModel protocol = Task.Run(() => farmManagementService.SyncAdLdsWithAdAsyncAndEmailsAdress(userSyncModel.RemoveDisabledUsers, multiTenancyConfig, CancellationToken.None)).Result;
                     // The returned protocol is the stored last one, not the value from the call
                     // above. Only IsNew is copied from the run that just finished.
-                    AdSyncProtocolModel user = farmManagementService.GetLastSyncProtocoll();
-                    user.ConvertUserDatesToLocalString();
-                    user.IsNew = protocol.IsNew;
+                    AdSyncProtocolModel lastSyncProtocol = farmManagementService.GetLastSyncProtocoll();
+                    lastSyncProtocol.ConvertUserDatesToLocalString();
+                    lastSyncProtocol.IsNew = protocol.IsNew;
                     // Value holds serialized XML as a string, so it is encoded to survive being
                     // placed inside the response XML.
-                    response.Value = HttpUtility.HtmlEncode(XMLConverter.ConvertObjectToXmlString(user.ToDto()));
+                    response.Value = HttpUtility.HtmlEncode(XMLConverter.ConvertObjectToXmlString(lastSyncProtocol.ToDto()));
                 }
                 else
                 {
                     AdSyncProtocolModel protocol = Task.Run(() => farmManagementService.SyncAdLdsWithAdAsync(userSyncModel.RemoveDisabledUsers, multiTenancyConfig, CancellationToken.None)).Result;
-                    AdSyncProtocolModel user = farmManagementService.GetLastSyncProtocoll();
-                    user.ConvertUserDatesToLocalString();
-                    user.IsNew = protocol.IsNew;
-                    response.Value = HttpUtility.HtmlEncode(XMLConverter.ConvertObjectToXmlString(user.ToDto()));
+                    AdSyncProtocolModel lastSyncProtocol = farmManagementService.GetLastSyncProtocoll();
+                    lastSyncProtocol.ConvertUserDatesToLocalString();
+                    lastSyncProtocol.IsNew = protocol.IsNew;
+                    response.Value = HttpUtility.HtmlEncode(XMLConverter.ConvertObjectToXmlString(lastSyncProtocol.ToDto()));
                 }
             }
             catch (Exception ex)
@@ -674,19 +674,19 @@ namespace CCSREST.Services
                     {
                         context = UserImpersonation.ImpersonateAsLogedOnUser(sessionHandle);
 
-                        string s;
+                        string resolvedSid;
                         // A failure here is only logged, and sid keeps the name as sent. The
                         // settings lookup then misses, and the caller gets "User not found".
                         if (sid.Contains('@'))
                         {
-                            s = userManagementService.GetUserPrincipalByUserPrincipalName(sid, multiTenancyConfig).SecurityIdentifier;
+                            resolvedSid = userManagementService.GetUserPrincipalByUserPrincipalName(sid, multiTenancyConfig).SecurityIdentifier;
                         }
                         else
                         {
-                            s = userManagementService.GetUserPrincipalBySamAccountName(sid, multiTenancyConfig).SecurityIdentifier;
+                            resolvedSid = userManagementService.GetUserPrincipalBySamAccountName(sid, multiTenancyConfig).SecurityIdentifier;
                         }
-                        logger.TraceFormat("User {0} - {1} ", sid, s);
-                        sid = s;
+                        logger.TraceFormat("User {0} - {1} ", sid, resolvedSid);
+                        sid = resolvedSid;
                     }
                     catch (Exception ex)
                     {

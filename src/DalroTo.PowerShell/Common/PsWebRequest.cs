@@ -42,9 +42,9 @@ namespace DalroTo.PowerShell.Common
             httpWebRequest.CookieContainer = cookieContainer;
 
             httpWebRequest.PreAuthenticate = true;
-            CredentialCache tmp = new CredentialCache();
-            tmp.Add(httpWebRequest.RequestUri, "NTLM", credentials);
-            httpWebRequest.Credentials = tmp;
+            CredentialCache credentialCache = new CredentialCache();
+            credentialCache.Add(httpWebRequest.RequestUri, "NTLM", credentials);
+            httpWebRequest.Credentials = credentialCache;
             if (credentials == null)
             {
                 httpWebRequest.UseDefaultCredentials = true;

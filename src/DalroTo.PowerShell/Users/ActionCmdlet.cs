@@ -117,17 +117,16 @@ namespace DalroTo.PowerShell.Users
                 
                 try
                 {
-                    var deleteUI = "";
                     // Strips the suffix so the error message leaves only the id the server
                     // rejected.
-                    deleteUI = response.ErrorMessage.Replace(": User does not exist", "");
+                    var rejectedUserId = response.ErrorMessage.Replace(": User does not exist", "");
                     var userRemoved = false;
                     for(int j = 0; j < UserIds.Length; j++)
                     {
-                        if(UserIds[j] == deleteUI)
+                        if(UserIds[j] == rejectedUserId)
                         {
                             // Drops every occurrence of the rejected id before the retry.
-                            UserIds = UserIds.Where(o => o != deleteUI).ToArray();
+                            UserIds = UserIds.Where(o => o != rejectedUserId).ToArray();
                             userRemoved = true;
                             break;
                         }

@@ -50,11 +50,11 @@ namespace DalroTo.PowerShell.Users
 			{
 				logger.Info("Success");
 
-				var strReader = (string) response.Value;
+				var responseXml = (string) response.Value;
 				// Round-trips the string through UTF-8; the text itself comes out the same.
-				strReader = new System.IO.StreamReader(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(strReader)), System.Text.Encoding.UTF8).ReadToEnd();
+				responseXml = new System.IO.StreamReader(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(responseXml)), System.Text.Encoding.UTF8).ReadToEnd();
 				// The XML arrives HTML-encoded and is decoded before parsing.
-				var syncProtocolModel = XMLConverter.FromXElement<AdSyncProtocolModelDto>(XElement.Parse(System.Web.HttpUtility.HtmlDecode(strReader)));
+				var syncProtocolModel = XMLConverter.FromXElement<AdSyncProtocolModelDto>(XElement.Parse(System.Web.HttpUtility.HtmlDecode(responseXml)));
 
 				// Sorted by display name so the listing is stable.
 				var users = syncProtocolModel.Users.OrderBy(x => x.DisplayName);

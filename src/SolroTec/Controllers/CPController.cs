@@ -86,7 +86,7 @@ namespace SolroTec.Controllers
                 var session = new EventLogSession();
                 // These are event log names. A log is exported only when an event source of the
                 // same name is registered on this machine.
-                var files = new[] { "CCS Management Console", "Cyrarix ActiveSync Proxy", "Cyrarix Server" };
+                var logNames = new[] { "CCS Management Console", "Cyrarix ActiveSync Proxy", "Cyrarix Server" };
 
                 // ZipFile.Create starts a new archive at the given path. An old archive from an
                 // earlier export is deleted first so stale entries are not carried over.
@@ -100,12 +100,12 @@ namespace SolroTec.Controllers
                 // file must therefore still exist on disk when the commit runs.
                 zip.BeginUpdate();
 
-                foreach (var file in files)
+                foreach (var logName in logNames)
                 {
                     // Any double space in the log name is removed to form the file name. The names
                     // listed here contain none, so each file is named exactly after its log, for
                     // example "Cyrarix Server.evtx".
-                    var evtxFile = Path.Combine(Path.GetTempPath(), file.Replace("  ", string.Empty) + ".evtx");
+                    var evtxFile = Path.Combine(Path.GetTempPath(), logName.Replace("  ", string.Empty) + ".evtx");
 
                     // An .evtx file left from an earlier run is removed so the export writes a
                     // fresh file for this request.
@@ -114,16 +114,16 @@ namespace SolroTec.Controllers
                         System.IO.File.Delete(evtxFile);
                     }
 
-                    if (EventLog.SourceExists(file))
+                    if (EventLog.SourceExists(logName))
                     {
                         // The "*" query exports every event in the log, and the message text is
                         // saved in the current culture. Passing false means query errors are not
                         // tolerated and will throw, landing in the catch below. Any files already
                         // added to the zip are then not committed.
-                        session.ExportLogAndMessages(file, PathType.LogName, "*", evtxFile, false, CultureInfo.CurrentCulture);
-                        logger.InfoFormat("zip path1:{0}", Path.Combine(new[] { Path.GetTempPath() }));
-                        logger.InfoFormat("zip path2:{0}", Path.Combine(Path.GetTempPath(), files[0].Replace("  ", string.Empty) + ".evtx"));
-                        logger.InfoFormat("zip path3:{0}", Path.GetFileName(Path.Combine(Path.GetTempPath(), files[0].Replace("  ", string.Empty) + ".evtx")));
+                        session.ExportLogAndMessages(logName, PathType.LogName, "*", evtxFile, false, CultureInfo.CurrentCulture);
+                        logger.InfoFormat("zip path1:{0}", Path.GetTempPath());
+                        logger.InfoFormat("zip path2:{0}", Path.Combine(Path.GetTempPath(), logNames[0].Replace("  ", string.Empty) + ".evtx"));
+                        logger.InfoFormat("zip path3:{0}", Path.GetFileName(Path.Combine(Path.GetTempPath(), logNames[0].Replace("  ", string.Empty) + ".evtx")));
                         zip.Add(evtxFile);
                     }
                 }

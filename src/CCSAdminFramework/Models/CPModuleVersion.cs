@@ -3,9 +3,9 @@ namespace CCSAdminFramework.Models
     /// <summary>
     /// Name and Url default to empty strings, never null.
     /// </summary>
-    public class CPModuleVerion
+    public class CPModuleVersion
     {
-        public CPModuleVerion()
+        public CPModuleVersion()
         {
             this.Url = string.Empty;
             this.Name = string.Empty;
