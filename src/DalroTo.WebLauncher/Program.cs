@@ -92,10 +92,9 @@ namespace DalroTo.WebLauncher
         {
             var mscPath = GetMscPath();
 
-            string tmp;
             // Passing the .msc path to explorer.exe lets the file association open it in MMC. The
             // path is quoted, so a folder name with spaces reaches explorer.exe as one argument.
-            StartProcess("explorer.exe", $"\"{mscPath}\"", false, false, out tmp);
+            StartProcess("explorer.exe", $"\"{mscPath}\"", false, false, out _);
         }
 
         /// <summary>

@@ -65,9 +65,7 @@ namespace CCSAdminReporting.Controllers
         {
 		    logger.Trace("ChangeStatusOfFilter...");
 
-            // f is the same array as filters, so the caller's array is changed in place and also
-            // returned.
-            int?[] f = filters;
+            // The caller's array is changed in place and also returned.
             Int32 len = 4; // all filters length of 4
             
             for (int i = 0; i < len; ++i)
@@ -81,11 +79,11 @@ namespace CCSAdminReporting.Controllers
                     // becomes "012111" and then 12111. A negative value such as -1234 gives
                     // "0-1111", which Convert.ToInt32 rejects with a FormatException.
                     string sTmpFilter = "0" + sFilter[0] + sFilter[1] + "111";
-                    f[i] = Convert.ToInt32(sTmpFilter);
+                    filters[i] = Convert.ToInt32(sTmpFilter);
                 }
             }
 
-            return f;
+            return filters;
         }
 
         // --------------------------------------------------------------------

@@ -47,8 +47,7 @@ namespace CCSAdminReporting.Services
                 ccsManagementConsoleResult = logs.Entries.OfType<EventLogEntry>()
                                         .Where(r => r.EntryType.ToString() != "Information" && r.EntryType.ToString() != "Warning" &&
                         r.TimeGenerated > DateTime.Today.AddDays(-7))   //get the entries of the last 7 days          
-                                        .OrderByDescending(o => o.TimeGenerated)
-                                        .Select(e => e);
+                                        .OrderByDescending(o => o.TimeGenerated);
             }
 
 

@@ -29,10 +29,10 @@ namespace DalroTo.PowerShell.MobilePrint
                 logger.Info("Success");
                 if (model.Value != null)
                 {
-                    MobileServerDto msd = (MobileServerDto)(XMLConverter.FromXElement<MobileServerDto>(System.Xml.Linq.XElement.Parse((string)model.Value)));
-                    if (msd != null)
+                    MobileServerDto mobileServerDto = XMLConverter.FromXElement<MobileServerDto>(System.Xml.Linq.XElement.Parse((string)model.Value));
+                    if (mobileServerDto != null)
                     {
-                        WriteObject(msd.ToViewModel());
+                        WriteObject(mobileServerDto.ToViewModel());
                     }
                 }
             }
@@ -70,7 +70,7 @@ namespace DalroTo.PowerShell.MobilePrint
 
             if (model.Success)
             {
-                string result = (string)model.Value.ToString();
+                string result = model.Value.ToString();
                 string verboseMsg = "SetMobileServerConfig result : " + result;
                 WriteVerbose(verboseMsg);
             }
