@@ -98,13 +98,13 @@ namespace CCSREST.Services
             {
                 var model = farmManagementService.GetLicenseServerSettings();
 
-                if (ActivationMode == 1) 
+                if (ActivationMode == (int)UserAuthenticationModi.Automatic) 
                 {
                     model.UserActivationMode = UserAuthenticationModi.Automatic;
                     response.Success = true;
                     response.Value = "UserActivationMode set to Automatic.";
                 }
-                else if (ActivationMode == 0) 
+                else if (ActivationMode == (int)UserAuthenticationModi.Manual) 
                 {
                     model.UserActivationMode = UserAuthenticationModi.Manual;
                     response.Success = true;

@@ -536,25 +536,25 @@ namespace Cyrarix.Common.Native
             }
 
             /// <summary>
-            /// The keys match the Cccrypterr constants one to one, -1 to -14. A new native code
-            /// needs both a constant and an entry here to get a readable message.
+            /// The keys are the Cccrypterr constants. A new native code needs both a constant and
+            /// an entry here to get a readable message.
             /// </summary>
             private static Dictionary<int, string> messageFromNumber = new Dictionary<int, string>
             {
-                {-1, "a parameter is invalid"},
-                {-2, "a system resource like a registry key is inaccessible"},
-                {-3, "memory allocation failed"},
-                {-4, "no cryptographic providers found"},
-                {-5, "conversion operation failed"},
-                {-6, "encoding of certificate content failed"},
-                {-7, "decoding of certificate content failed"},
-                {-8, "invalid certificate was specified"},
-                {-9, "key generation failed"},
-                {-10, "crl not found"},
-                {-11, "open cert store failed"},
-                {-12, "failed to retrieve private key"},
-                {-13, "failed to sign or encode crl"},
-                {-14, "failed to add crl to store"}
+                {CccrypterrInvalidParams, "a parameter is invalid"},
+                {CccrypterrAccessError, "a system resource like a registry key is inaccessible"},
+                {CccrypterrNoMemory, "memory allocation failed"},
+                {CccrypterrNoProviders, "no cryptographic providers found"},
+                {CccrypterrConversionError, "conversion operation failed"},
+                {CccrypterrEncodingError, "encoding of certificate content failed"},
+                {CccrypterrDecodingError, "decoding of certificate content failed"},
+                {CccrypterrCertError, "invalid certificate was specified"},
+                {CccrypterrKeygenError, "key generation failed"},
+                {CccrypterrCrlNotFound, "crl not found"},
+                {CccrypterrCertStoreError, "open cert store failed"},
+                {CccrypterrCertKeyError, "failed to retrieve private key"},
+                {CccrypterrCrlSignError, "failed to sign or encode crl"},
+                {CccrypterrAddCrlToStore, "failed to add crl to store"}
             };
         }
 

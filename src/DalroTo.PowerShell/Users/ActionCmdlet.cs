@@ -99,8 +99,7 @@ namespace DalroTo.PowerShell.Users
             // Long actions need the start request to wait without a timeout.
             if(actionConfig.RequestInfinite)
             {
-                //-1 means infinite request duration.
-                psWebRequest.SetWebRequestTimeOut(-1);
+                psWebRequest.SetWebRequestTimeOut(Timeout.Infinite);
             }
 
             //Invoke webrequest (start async operation).
@@ -212,7 +211,7 @@ namespace DalroTo.PowerShell.Users
                     //Retrieve Results per web service and write it.
                     psWebRequest = new PsWebRequest(actionConfig.RequestGetResults.SubUrl, actionConfig.RequestGetResults.RequestType, this);
                     if(actionConfig.RequestInfinite)
-                        psWebRequest.SetWebRequestTimeOut(-1);
+                        psWebRequest.SetWebRequestTimeOut(Timeout.Infinite);
 
                     var result = psWebRequest.GetResponse();
                     var resultXmlString = (string) result.Value;

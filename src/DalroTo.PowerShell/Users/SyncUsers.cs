@@ -38,7 +38,7 @@ namespace DalroTo.PowerShell.Users
 			// Sync can run for a long time, hence no timeout.
 			var webRequest = new PsWebRequest("User/DalroTo/SyncAD", RequestType.Put,  this);
 			// infinite timeout (necessary for query)
-			webRequest.SetWebRequestTimeOut(-1);
+			webRequest.SetWebRequestTimeOut(System.Threading.Timeout.Infinite);
 
 			// set filter
 			var xml = AddParamsAsXmlString();
