@@ -24,7 +24,7 @@ namespace Cyrarix.Common.Helpers
 
         private bool _disposed;
         private bool _flagsOverwritten;
-        private AuthenticationTypes _overwrittenTypes;
+        private AuthenticationTypes _originalTypes;
 
         #endregion
 
@@ -91,7 +91,7 @@ namespace Cyrarix.Common.Helpers
                 // Writes back the value read before the overwrite. The field is static for the
                 // whole process, so other threads see the configured flags until this instance is
                 // disposed.
-                OverwriteFlags(_overwrittenTypes);
+                OverwriteFlags(_originalTypes);
             }
 
             _disposed = true;
@@ -126,9 +126,9 @@ namespace Cyrarix.Common.Helpers
                     // Captured before the write so Dispose can put it back. If OverwriteFlags is
                     // called twice on one instance, the second call overwrites this with the first
                     // call's value.
-                    _overwrittenTypes = (AuthenticationTypes)authTypes;
+                    _originalTypes = (AuthenticationTypes)authTypes;
                     _flagsOverwritten = true;
-                    Logger.Trace(string.Format("Original flags: 0x{0:X}", (int)_overwrittenTypes));
+                    Logger.Trace(string.Format("Original flags: 0x{0:X}", (int)_originalTypes));
 
                     // Now overwrite
                     fieldInfo.SetValue(authTypes, overwriteTypes);

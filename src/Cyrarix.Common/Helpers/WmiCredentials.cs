@@ -171,7 +171,7 @@ namespace Cyrarix.Common.Helpers
                                                WindowsIdentity.GetCurrent().Name));
 
                     // Check current thread id
-                    int treadId = Thread.CurrentThread.ManagedThreadId;
+                    int threadId = Thread.CurrentThread.ManagedThreadId;
 
                     UserImpersonationEx userImpersonation = null;
 
@@ -180,7 +180,7 @@ namespace Cyrarix.Common.Helpers
                         // Existing user for current thread?
                         foreach (UserImpersonationEx impersonationEx in UserImpersonations)
                         {
-                            if (impersonationEx.ThreadId == treadId)
+                            if (impersonationEx.ThreadId == threadId)
                             {
                                 userImpersonation = impersonationEx;
                                 break;
@@ -236,7 +236,7 @@ namespace Cyrarix.Common.Helpers
             try
             {
                 // Check current thread id
-                int treadId = Thread.CurrentThread.ManagedThreadId;
+                int threadId = Thread.CurrentThread.ManagedThreadId;
 
                 UserImpersonationEx userImpersonation = null;
 
@@ -245,7 +245,7 @@ namespace Cyrarix.Common.Helpers
                     // Existing user for current thread?
                     foreach (UserImpersonationEx impersonationEx in UserImpersonations)
                     {
-                        if (impersonationEx.ThreadId == treadId)
+                        if (impersonationEx.ThreadId == threadId)
                         {
                             userImpersonation = impersonationEx;
                             break;

@@ -787,16 +787,16 @@ namespace Cyrarix.Common.Helpers
                 wmiMc = new ManagementClass(managementScopeSecNamespace, managementPathSecNamespace, null);
 
                 // Get SecurityDescriptor.
-                string wmiGetSdMethod = "GetSD";
-                logger.InfoFormat("Invoke method '{0}' with parameters.", wmiGetSdMethod);
+                string wmiSdMethod = "GetSD";
+                logger.InfoFormat("Invoke method '{0}' with parameters.", wmiSdMethod);
                 // GetSD takes no input parameters. It returns the descriptor as a self-relative
                 // byte array in the "SD" property.
-                wmiOutBaseObj = wmiMc.InvokeMethod(wmiGetSdMethod, null, null);
+                wmiOutBaseObj = wmiMc.InvokeMethod(wmiSdMethod, null, null);
 
                 // Check out ManagementBaseObject.
                 if(wmiOutBaseObj == null)
                 {
-                    string text = string.Format("The output parameters for method '{0}' are null.", wmiGetSdMethod);
+                    string text = string.Format("The output parameters for method '{0}' are null.", wmiSdMethod);
                     logger.Error(text);
                     throw new Exception(text);
                 }
@@ -805,7 +805,7 @@ namespace Cyrarix.Common.Helpers
                 object returnValue = wmiOutBaseObj.GetPropertyValue("returnValue");
                 if(returnValue == null)
                 {
-                    string text = string.Format("The return value object of method '{0}' is null.", wmiGetSdMethod);
+                    string text = string.Format("The return value object of method '{0}' is null.", wmiSdMethod);
                     logger.Error(text);
                     throw new Exception(text);
                 }
@@ -908,16 +908,16 @@ namespace Cyrarix.Common.Helpers
                 wmiOutBaseObj = null;
 
                 // Set SecurityDescriptor.
-                wmiGetSdMethod = "SetSD";
+                wmiSdMethod = "SetSD";
 
                 // Get method parameters.
-                logger.InfoFormat("Get method parameters for method '{0}'.", wmiGetSdMethod);
+                logger.InfoFormat("Get method parameters for method '{0}'.", wmiSdMethod);
                 // A fresh input parameter object from the class is required. The SD output object
                 // was already released and cannot be passed back.
-                wmiInBaseObj = wmiMc.GetMethodParameters(wmiGetSdMethod);
+                wmiInBaseObj = wmiMc.GetMethodParameters(wmiSdMethod);
                 if (wmiInBaseObj == null)
                 {
-                    string text = string.Format("The method parameters for method '{0}' are null.", wmiGetSdMethod);
+                    string text = string.Format("The method parameters for method '{0}' are null.", wmiSdMethod);
                     logger.Error(text);
                     throw new Exception(text);
                 }
@@ -929,13 +929,13 @@ namespace Cyrarix.Common.Helpers
 
 
                 // Invoke method.
-                logger.InfoFormat("Invoke method '{0}' with parameters.", wmiGetSdMethod);
-                wmiOutBaseObj = wmiMc.InvokeMethod(wmiGetSdMethod, wmiInBaseObj, null);
+                logger.InfoFormat("Invoke method '{0}' with parameters.", wmiSdMethod);
+                wmiOutBaseObj = wmiMc.InvokeMethod(wmiSdMethod, wmiInBaseObj, null);
 
                 // Check out ManagementBaseObject.
                 if (wmiOutBaseObj == null)
                 {
-                    string text = string.Format("The output parameters for method '{0}' are null.", wmiGetSdMethod);
+                    string text = string.Format("The output parameters for method '{0}' are null.", wmiSdMethod);
                     logger.Error(text);
                     throw new Exception(text);
                 }
@@ -944,7 +944,7 @@ namespace Cyrarix.Common.Helpers
                 returnValue = wmiOutBaseObj.GetPropertyValue("returnValue");
                 if (returnValue == null)
                 {
-                    string text = string.Format("The return value object of method '{0}' is null.", wmiGetSdMethod);
+                    string text = string.Format("The return value object of method '{0}' is null.", wmiSdMethod);
                     logger.Error(text);
                     throw new Exception(text);
                 }

@@ -338,10 +338,10 @@ namespace Cyrarix.Common.Repository
               // own SIDs.
               if (string.Compare(childEntry.SchemaClassName, "group", StringComparison.Ordinal) == 0)
               {
-                var groupPath2 = childEntry.Path;
+                var nestedGroupPath = childEntry.Path;
 
                 var sidListInGroup =
-                  this.GetUserSidByGroupPathRecursive(groupPath2, multiTenancyConfig);
+                  this.GetUserSidByGroupPathRecursive(nestedGroupPath, multiTenancyConfig);
 
                 resultList.AddRange(sidListInGroup);
                 continue;
@@ -1031,7 +1031,7 @@ namespace Cyrarix.Common.Repository
       ICollection<DomainDataModel> resultDomains,
       string domainName,
       ICollection<DomainDataModel> domainBlackList,
-      IntPtr sessionHandler)
+      IntPtr sessionHandle)
     {
       logger.Trace($"{nameof(this.AddDomainModelForDomain)} ... entering");
 
@@ -1061,7 +1061,7 @@ namespace Cyrarix.Common.Repository
         {
           // Path or SID lookup failures are recorded in StatusOk and StatusMessage rather than
           // thrown. The domain is still added and later skipped by GetUserPrincipal.
-          ProcessDomainModel(domainModel, sessionHandler);
+          ProcessDomainModel(domainModel, sessionHandle);
         }
 
         resultDomains.Add(domainModel);
@@ -1162,7 +1162,7 @@ namespace Cyrarix.Common.Repository
       }
     }
 
-    private static void ProcessDomainModel(DomainDataModel domainModel, IntPtr sessionHandler = default(IntPtr))
+    private static void ProcessDomainModel(DomainDataModel domainModel, IntPtr sessionHandle = default(IntPtr))
     {
       logger.Trace($"{nameof(ProcessDomainModel)} ... entering");
 
@@ -1172,10 +1172,10 @@ namespace Cyrarix.Common.Repository
       {
         // A zero handle means no impersonation, so this runs under the process identity. Undo is
         // guarded by the same test because no context was created.
-        if (sessionHandler != IntPtr.Zero)
+        if (sessionHandle != IntPtr.Zero)
         {
           winImpContext =
-            UserImpersonation.ImpersonateAsLogedOnUser(sessionHandler);
+            UserImpersonation.ImpersonateAsLogedOnUser(sessionHandle);
         }
 
         using (var domain = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, domainModel.Name)))
@@ -1186,14 +1186,14 @@ namespace Cyrarix.Common.Repository
       }
       catch (Exception exception)
       {
-        logger.ErrorException(string.Empty, exception, domainModel, sessionHandler);
+        logger.ErrorException(string.Empty, exception, domainModel, sessionHandle);
 
         domainModel.StatusOk = false;
         domainModel.StatusMessage = exception.Message;
       }
       finally
       {
-        if (sessionHandler != IntPtr.Zero)
+        if (sessionHandle != IntPtr.Zero)
         {
           UserImpersonation.UnImpersonate(winImpContext);
         }
@@ -1202,16 +1202,16 @@ namespace Cyrarix.Common.Repository
       }
     }
 
-    private static string GetDomainSid(string domainName, IntPtr sessionHandler = default(IntPtr))
+    private static string GetDomainSid(string domainName, IntPtr sessionHandle = default(IntPtr))
     {
       WindowsImpersonationContext winImpContext = null;
 
       try
       {
-        if (sessionHandler != IntPtr.Zero)
+        if (sessionHandle != IntPtr.Zero)
         {
           winImpContext =
-            UserImpersonation.ImpersonateAsLogedOnUser(sessionHandler);
+            UserImpersonation.ImpersonateAsLogedOnUser(sessionHandle);
         }
 
         using (var domain = Domain.GetDomain(new DirectoryContext(DirectoryContextType.Domain, domainName)))
@@ -1231,7 +1231,7 @@ namespace Cyrarix.Common.Repository
       }
       finally
       {
-        if (sessionHandler != IntPtr.Zero)
+        if (sessionHandle != IntPtr.Zero)
         {
           UserImpersonation.UnImpersonate(winImpContext);
         }

@@ -54,8 +54,8 @@ namespace Cyrarix.Common.Services
             try
 			{
 				var srclist = new List<string>();
-				var DnsEventLog = new EventLog("CCS Management Console", Environment.MachineName);
-				foreach (EventLogEntry entry in DnsEventLog.Entries)
+				var eventLog = new EventLog("CCS Management Console", Environment.MachineName);
+				foreach (EventLogEntry entry in eventLog.Entries)
 				{
 					if (!String.IsNullOrEmpty(entry.Source) && !srclist.Contains(entry.Source))
 					{
@@ -315,14 +315,14 @@ namespace Cyrarix.Common.Services
             var filter = new UserFilterModel(string.Empty, null);
 			filter.AnalyzeFilter();
 			var users = userManagementService.GetUsers(1, int.MaxValue, filter, multiTenancyConfig);
-			var usedesids = new List<string>();		
+			var userSids = new List<string>();		
 			
 			foreach (var u in users.Data)
 			{
-				usedesids.Add(u.SecurityIdentifier);
+				userSids.Add(u.SecurityIdentifier);
 			}
 			
-			var removedUsers = userManagementService.MarkRemovedAdUsersAsDeleted(usedesids.ToArray(), null, multiTenancyConfig);
+			var removedUsers = userManagementService.MarkRemovedAdUsersAsDeleted(userSids.ToArray(), null, multiTenancyConfig);
 			var syncProtocolModel = new AdSyncProtocolModel(DateTime.Now);
 
 			foreach (var removedUser in removedUsers)
@@ -343,7 +343,7 @@ namespace Cyrarix.Common.Services
 			}
 			var syncProt = GetLastSyncProtocoll();
 
-			var disabledUsers = userManagementService.GetDisabledAdUsers(usedesids.ToArray(),multiTenancyConfig);
+			var disabledUsers = userManagementService.GetDisabledAdUsers(userSids.ToArray(),multiTenancyConfig);
 			if (markedForDeletion)
 			{
 				foreach (var user in disabledUsers)
@@ -412,14 +412,14 @@ namespace Cyrarix.Common.Services
             var filter = new UserFilterModel(string.Empty, null);
 			filter.AnalyzeFilter();
 			var users = userManagementService.GetUsers(1, int.MaxValue, filter, multiTenancyConfig);
-			var usedesids = new List<string>();
+			var userSids = new List<string>();
 			
 			foreach (var u in users.Data)
 			{
-				usedesids.Add(u.SecurityIdentifier);
+				userSids.Add(u.SecurityIdentifier);
 			}
 
-			var removedUsers = userManagementService.MarkRemovedAdUsersAsDeleted(usedesids.ToArray(), null, multiTenancyConfig);
+			var removedUsers = userManagementService.MarkRemovedAdUsersAsDeleted(userSids.ToArray(), null, multiTenancyConfig);
 			var syncProtocolModel = new AdSyncProtocolModel(DateTime.Now);
 			
 			foreach (var removedUser in removedUsers)
@@ -442,7 +442,7 @@ namespace Cyrarix.Common.Services
 			
 			var syncProt = GetLastSyncProtocoll();
 			
-			var disabledUsers = userManagementService.GetDisabledAdUsers(usedesids.ToArray(), multiTenancyConfig);
+			var disabledUsers = userManagementService.GetDisabledAdUsers(userSids.ToArray(), multiTenancyConfig);
 			
 			if (markedForDeletion)
 			{
@@ -512,7 +512,7 @@ namespace Cyrarix.Common.Services
             logger.Trace("SyncAdLdsWithAdAsync ... entering");
             var protocolModel = new AdSyncProtocolModel(DateTime.Now);
 			var filter = new UserFilterModel(string.Empty, null);
-			bool originMuiIsMultiTenancy = multiTenancyConfig.IsMultiTenancy;
+			bool originalIsMultiTenancy = multiTenancyConfig.IsMultiTenancy;
 			multiTenancyConfig.IsMultiTenancy = true;
 
 			try
@@ -575,7 +575,7 @@ namespace Cyrarix.Common.Services
 			}
 			finally
 			{
-				multiTenancyConfig.IsMultiTenancy = originMuiIsMultiTenancy;
+				multiTenancyConfig.IsMultiTenancy = originalIsMultiTenancy;
 				logger.Trace("SyncAdLdsWithAdAsync ... leaving");
 			}
 		}
@@ -585,7 +585,7 @@ namespace Cyrarix.Common.Services
             logger.Trace("SyncAdLdsWithAdAsync ... entering");
             var protocolModel = new AdSyncProtocolModel(DateTime.Now);
 			var filter = new UserFilterModel(string.Empty, null);
-			bool originMuiIsMultiTenancy = multiTenancyConfig.IsMultiTenancy;
+			bool originalIsMultiTenancy = multiTenancyConfig.IsMultiTenancy;
 			multiTenancyConfig.IsMultiTenancy = true;
 
 			try
@@ -647,7 +647,7 @@ namespace Cyrarix.Common.Services
 			}
 			finally
 			{
-				multiTenancyConfig.IsMultiTenancy = originMuiIsMultiTenancy;
+				multiTenancyConfig.IsMultiTenancy = originalIsMultiTenancy;
 				logger.Trace("SyncAdLdsWithAdAsync ... leaving");
 			}
 		}
@@ -670,8 +670,8 @@ namespace Cyrarix.Common.Services
 						if (iPHostEntry.AddressList.Length > 0)
 						{
 							IPHostEntry hostEntry = Dns.GetHostEntry(iPHostEntry.AddressList.First(a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToString());
-							IPHostEntry localipRegHunderEntry = Dns.GetHostEntry("LocalHost");
-							int cc = String.CompareOrdinal(hostEntry.HostName, localipRegHunderEntry.HostName);
+							IPHostEntry localHostEntry = Dns.GetHostEntry("LocalHost");
+							int cc = String.CompareOrdinal(hostEntry.HostName, localHostEntry.HostName);
 						}
 					}
 				}

@@ -591,9 +591,9 @@ namespace Cyrarix.Common.Services
 				if (!String.IsNullOrEmpty(passedLogonName) && passedLogonName.Contains('@'))
 				{
 					var atPos = passedLogonName.LastIndexOf('@');
-					var domain = passedLogonName.Substring(0, atPos);
-					var alias = passedLogonName.Substring(atPos + 1, passedLogonName.Length - atPos - 1);
-					logonName = String.Format("{0}\\{1}", alias, domain);
+					var userName = passedLogonName.Substring(0, atPos);
+					var domainFqdn = passedLogonName.Substring(atPos + 1, passedLogonName.Length - atPos - 1);
+					logonName = String.Format("{0}\\{1}", domainFqdn, userName);
 				}
 				else
 				{
@@ -2434,8 +2434,8 @@ namespace Cyrarix.Common.Services
 
 				var param = (ParamsFindAdObjects)paramObject;
 
-				var domains1 = GetDomains(param.MultiTenancyConfig);
-				var domainModels = domains1 as DomainModel[] ?? domains1.ToArray();
+				var domains = GetDomains(param.MultiTenancyConfig);
+				var domainModels = domains as DomainModel[] ?? domains.ToArray();
 				logger.InfoFormat("AD search domain count: {0}", domainModels.Length);
 
 				foreach (var domain in domainModels)

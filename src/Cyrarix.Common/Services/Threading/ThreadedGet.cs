@@ -70,7 +70,7 @@ namespace Cyrarix.Common.Services.Threading {
                         CancellationToken>(chunk, multiTenancyConfig, cancellationToken);
 
                     var t1 = Task.Run(
-                        delegate { return this.DoSomethingWithDomainModels(tuple); },
+                        delegate { return this.FillMissingUserDetails(tuple); },
                         cancellationToken);
                     tl.Add(t1);
                 }
@@ -106,7 +106,7 @@ namespace Cyrarix.Common.Services.Threading {
                         CancellationToken>(chunk, multiTenancyConfig, domains, cancellationToken);
 
                     var t1 = Task.Run(
-                        delegate { return this.DoSomething(tuple); },
+                        delegate { return this.LoadUsersFromSearchResults(tuple); },
                         cancellationToken);
                     tl.Add(t1);
                 }
@@ -122,7 +122,7 @@ namespace Cyrarix.Common.Services.Threading {
             }
         }
 
-        private IEnumerable<UserDomainModel> DoSomethingWithDomainModels(
+        private IEnumerable<UserDomainModel> FillMissingUserDetails(
             Tuple<IEnumerable<UserDomainModel>, MultiTenancyConfigModel, CancellationToken> acTuple) {
             var context = default(WindowsImpersonationContext);
             try {
@@ -195,7 +195,7 @@ namespace Cyrarix.Common.Services.Threading {
             }
         }
 
-        private IEnumerable<UserDomainModel> DoSomething(
+        private IEnumerable<UserDomainModel> LoadUsersFromSearchResults(
             Tuple<IEnumerable<SearchResult>, MultiTenancyConfigModel, IEnumerable<DomainModel>, CancellationToken>
                 acTuple) {
             var context = default(WindowsImpersonationContext);
@@ -313,8 +313,8 @@ namespace Cyrarix.Common.Services.Threading {
 
             // The last chunk takes the remainder, e.g. 23 items in 5 chunks gives four chunks of 4
             // and a last one of 7.
-            var chunkReminder = userDomainModels.Length % chunks;
-            var chunkSize = (userDomainModels.Length - chunkReminder) / chunks;
+            var chunkRemainder = userDomainModels.Length % chunks;
+            var chunkSize = (userDomainModels.Length - chunkRemainder) / chunks;
 
             var chunkList = new List<IEnumerable<UserDomainModel>>();
 
@@ -322,7 +322,7 @@ namespace Cyrarix.Common.Services.Threading {
             for(var i = 0; i < chunks; i++) {
                 if(i == chunks - 1) {
                     // last chunk
-                    var chunk = userDomainModels.Skip(chunkSize * i).Take(chunkSize + chunkReminder);
+                    var chunk = userDomainModels.Skip(chunkSize * i).Take(chunkSize + chunkRemainder);
                     chunkList.Add(chunk);
                 }
                 else {
@@ -355,8 +355,8 @@ namespace Cyrarix.Common.Services.Threading {
                 chunks = 32;
             }
 
-            var chunkReminder = userIds.Length % chunks;
-            var chunkSize = (userIds.Length - chunkReminder) / chunks;
+            var chunkRemainder = userIds.Length % chunks;
+            var chunkSize = (userIds.Length - chunkRemainder) / chunks;
 
             var chunkList = new List<IEnumerable<SearchResult>>();
 
@@ -364,7 +364,7 @@ namespace Cyrarix.Common.Services.Threading {
             for(var i = 0; i < chunks; i++) {
                 if(i == chunks - 1) {
                     // last chunk
-                    var chunk = userIds.Skip(chunkSize * i).Take(chunkSize + chunkReminder);
+                    var chunk = userIds.Skip(chunkSize * i).Take(chunkSize + chunkRemainder);
                     chunkList.Add(chunk);
                 }
                 else {

@@ -60,7 +60,7 @@ namespace Cyrarix.Common.Services.Threading
 
             if (userIds != null)
             {
-                totalCount = (uint)userIds.Length;
+                totalCount = userIds.Length;
                 completedCount = 0;
 
                 if (!addDisabled)
@@ -81,7 +81,7 @@ namespace Cyrarix.Common.Services.Threading
                     // Each chunk runs on the thread pool. The token only prevents tasks that have
                     // not started yet; running chunks notice cancellation per user in
                     // ExecuteAction.
-                    Task<IEnumerable<Management.User.CcsUserOperationResult>> t = Task.Run(() => DoSomething(acTuple), cts.Token);
+                    Task<IEnumerable<Management.User.CcsUserOperationResult>> t = Task.Run(() => ImportChunk(acTuple), cts.Token);
 
                     tmpTaskList.Add(t);
                 }
@@ -142,7 +142,7 @@ namespace Cyrarix.Common.Services.Threading
             foreach (Management.User.CcsUserOperationResult item in lst1)
             {
                 // A success with no message is a real import. The "already exists" entries built
-                // in DoSomething are marked successful but carry a message, so they fall through
+                // in ImportChunk are marked successful but carry a message, so they fall through
                 // to the Exists branch.
                 if (item.Success && item.ErrorMessage == null)
                 {
@@ -151,7 +151,7 @@ namespace Cyrarix.Common.Services.Threading
                 }
 
                 // Failures are classified by message text, so this must stay in step with the
-                // "already exists" string set in DoSomething.
+                // "already exists" string set in ImportChunk.
                 if (item.ErrorMessage.Contains("already exists"))
                 {
                     userImportResultModel.Exists++;
@@ -189,7 +189,7 @@ namespace Cyrarix.Common.Services.Threading
             return returnValue.ToArray();
         }
 
-        private IEnumerable<Management.User.CcsUserOperationResult> DoSomething(Tuple<IEnumerable<string>, bool, MultiTenancyConfigModel> acTuple)
+        private IEnumerable<Management.User.CcsUserOperationResult> ImportChunk(Tuple<IEnumerable<string>, bool, MultiTenancyConfigModel> acTuple)
         {
             List<Management.User.CcsUserOperationResult> returnValue = new List<Management.User.CcsUserOperationResult>();
 
@@ -447,8 +447,8 @@ namespace Cyrarix.Common.Services.Threading
 
             // The remainder goes to the last chunk. For example, 23 users in 5 chunks gives 4, 4,
             // 4, 4 and 7.
-            var reminder = userIds.Count % divider;
-            var elementsPerDivider = (userIds.Count - reminder) / divider;
+            var remainder = userIds.Count % divider;
+            var elementsPerDivider = (userIds.Count - remainder) / divider;
 
             List<IEnumerable<string>> returnValue = new List<IEnumerable<string>>();
 
@@ -458,7 +458,7 @@ namespace Cyrarix.Common.Services.Threading
                 {
                     // These are deferred Skip/Take queries over userIds, so the array must not
                     // change while the tasks run.
-                    System.Collections.Generic.IEnumerable<string> sl = userIds.Skip(elementsPerDivider * i).Take(elementsPerDivider + reminder);
+                    System.Collections.Generic.IEnumerable<string> sl = userIds.Skip(elementsPerDivider * i).Take(elementsPerDivider + remainder);
                     returnValue.Add(sl);
                 }
                 else

@@ -42,7 +42,7 @@ namespace Cyrarix.Common.Services.Threading
             IEnumerable<IEnumerable<string>> lst = CreateChunks(userIds);
 
             // The counters are reset before any chunk starts, so GetProgress starts from 0.
-            totalCount = (uint)userIds.Length;
+            totalCount = userIds.Length;
             completedCount = 0;
 
             List<Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>>> tmpTaskList = new List<Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>>>();
@@ -53,7 +53,7 @@ namespace Cyrarix.Common.Services.Threading
 
                 // StartNew with an async lambda yields a Task of a Task. Awaiting the outer task
                 // unwraps it to the inner task, which is the one stored and awaited.
-                var t = await Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<string>, MultiTenancyConfigModel>), acTuple, cts.Token);
+                var t = await Task.Factory.StartNew(async p => await MarkChunkForRemovalAsync(p as Tuple<IEnumerable<string>, MultiTenancyConfigModel>), acTuple, cts.Token);
                 tmpTaskList.Add(t);
             }
 
@@ -69,7 +69,7 @@ namespace Cyrarix.Common.Services.Threading
             {
                 IEnumerable<IEnumerable<string>> lst = CreateChunks(userIds);
 
-                totalCount = (uint)userIds.Length;
+                totalCount = userIds.Length;
                 completedCount = 0;
 
                 List<Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>>> tmpTaskList = new List<Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>>>();
@@ -79,7 +79,7 @@ namespace Cyrarix.Common.Services.Threading
                     System.Tuple<IEnumerable<string>, MultiTenancyConfigModel> acTuple = new System.Tuple<IEnumerable<string>, MultiTenancyConfigModel>(item, multiTenancyConfig);
 
                     Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>> t =
-                            Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<string>, MultiTenancyConfigModel>), acTuple, cts.Token).Result;
+                            Task.Factory.StartNew(async p => await MarkChunkForRemovalAsync(p as Tuple<IEnumerable<string>, MultiTenancyConfigModel>), acTuple, cts.Token).Result;
                     tmpTaskList.Add(t);
                 }
 
@@ -151,7 +151,7 @@ namespace Cyrarix.Common.Services.Threading
             }
         }
 
-        private async Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>> DoSomething(Tuple<IEnumerable<string>, MultiTenancyConfigModel> acTuple)
+        private async Task<IEnumerable<Tuple<bool, ExceptionHandl.UserException>>> MarkChunkForRemovalAsync(Tuple<IEnumerable<string>, MultiTenancyConfigModel> acTuple)
         {
             System.Security.Principal.WindowsImpersonationContext impersonationContext = null;
             // Yield makes sure the rest of this method runs asynchronously, so the chunk does not
@@ -223,8 +223,8 @@ namespace Cyrarix.Common.Services.Threading
                 }
             }
 
-            var reminder = userIds.Count % divider;
-            var elementsPerDivider = (userIds.Count - reminder) / divider;
+            var remainder = userIds.Count % divider;
+            var elementsPerDivider = (userIds.Count - remainder) / divider;
 
             List<IEnumerable<string>> returnValue = new List<IEnumerable<string>>();
 
@@ -232,7 +232,7 @@ namespace Cyrarix.Common.Services.Threading
             {
                 if (i == divider - 1)
                 {
-                    System.Collections.Generic.IEnumerable<string> sl = userIds.Skip(elementsPerDivider * i).Take(elementsPerDivider + reminder);
+                    System.Collections.Generic.IEnumerable<string> sl = userIds.Skip(elementsPerDivider * i).Take(elementsPerDivider + remainder);
                     returnValue.Add(sl);
                 }
                 else

@@ -36,14 +36,14 @@ namespace Cyrarix.Common.Services.Threading
 
             // Progress is measured against the full input count, so a cancelled run stops below
             // 100.
-            totalCount = (uint)userIds.Length;
+            totalCount = userIds.Length;
             completedCount = 0;
 
             var tmpTaskList = new List<Task>();
             foreach (var chunk in chunks)
             {
                 var tuple = new Tuple<IEnumerable<String>, IntPtr>(chunk, sessionHandle);
-                var task = await Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<String>, IntPtr>),
+                var task = await Task.Factory.StartNew(async p => await UndoRemoveChunkAsync(p as Tuple<IEnumerable<String>, IntPtr>),
                     tuple,
                     cts.Token);
                 tmpTaskList.Add(task);
@@ -58,14 +58,14 @@ namespace Cyrarix.Common.Services.Threading
             logger.Trace("StartAsync ... entering");
             var chunks = CreateChunks(userIds);
 
-            totalCount = (uint)userIds.Length;
+            totalCount = userIds.Length;
             completedCount = 0;
 
             var tmpTaskList = new List<Task>();
             foreach (var chunk in chunks)
             {
                 var tuple = new Tuple<IEnumerable<String>, IntPtr>(chunk, sessionHandle);
-                var task = Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<String>, IntPtr>),
+                var task = Task.Factory.StartNew(async p => await UndoRemoveChunkAsync(p as Tuple<IEnumerable<String>, IntPtr>),
                     tuple,
                     cts.Token);
                 tmpTaskList.Add(task.Unwrap());
@@ -105,7 +105,7 @@ namespace Cyrarix.Common.Services.Threading
             }
         }
 
-        private async Task DoSomething(Tuple<IEnumerable<String>, IntPtr> acTuple)
+        private async Task UndoRemoveChunkAsync(Tuple<IEnumerable<String>, IntPtr> acTuple)
         {
             WindowsImpersonationContext impersonationContext = null;
             // Yields first so the impersonation and the loop run on a pool thread instead of the

@@ -48,7 +48,7 @@ namespace Cyrarix.Common.Services.Threading
             foreach (var chunk in chunks)
             {
                 var acTuple = new Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>(chunk, settings, sessionHandle);
-                var t = await Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>), acTuple, cts.Token);
+                var t = await Task.Factory.StartNew(async p => await UpdateChunkAsync(p as Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>), acTuple, cts.Token);
                 tmpTaskList.Add(t);
             }
 
@@ -71,7 +71,7 @@ namespace Cyrarix.Common.Services.Threading
                 foreach (var chunk in chunks)
                 {
                     var acTuple = new Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>(chunk, settings, sessionHandle);
-                    var t = Task.Factory.StartNew(async p => await DoSomething(p as Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>), acTuple, cts.Token).Result;
+                    var t = Task.Factory.StartNew(async p => await UpdateChunkAsync(p as Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr>), acTuple, cts.Token).Result;
                     tmpTaskList.Add(t);
                 }
 
@@ -133,7 +133,7 @@ namespace Cyrarix.Common.Services.Threading
             return Convert.ToInt32(result);
         }
 
-        private async Task<IEnumerable<CcsUserOperationResult>> DoSomething(Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr> acTuple)
+        private async Task<IEnumerable<CcsUserOperationResult>> UpdateChunkAsync(Tuple<IEnumerable<string>, DalroToSettingsModel, IntPtr> acTuple)
         {
             WindowsImpersonationContext impersonationContext = null;
             await Task.Yield();
@@ -239,13 +239,13 @@ namespace Cyrarix.Common.Services.Threading
                 divider = 32;
             }
 
-            var reminder = userIds.Count % divider;
-            var elementsPerDivider = (userIds.Count - reminder) / divider;
+            var remainder = userIds.Count % divider;
+            var elementsPerDivider = (userIds.Count - remainder) / divider;
 
             var returnValue = new List<IEnumerable<string>>();
             for (var i = 0; i < divider; i++)
             {
-                var count = i == divider - 1 ? elementsPerDivider + reminder : elementsPerDivider;
+                var count = i == divider - 1 ? elementsPerDivider + remainder : elementsPerDivider;
                 returnValue.Add(userIds.Skip(elementsPerDivider * i).Take(count).ToList());
             }
 
