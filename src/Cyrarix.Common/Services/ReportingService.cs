@@ -71,13 +71,12 @@ namespace Cyrarix.Common.Services
         }
 
         /// <summary>
-        /// Changes the caller's array in place, since newfilters is the same reference. Reads the
-        /// first four entries, so fewer than four throws.
+        /// Changes the caller's array in place and returns it. Reads the first four entries, so
+        /// fewer than four throws.
         /// </summary>
         public int?[] ChangeStatusOfFilter(int?[] filters)
         {
             logger.Trace("ChangeStatusOfFilter...");
-            var newfilters = filters;
             for (var i = 0; i < 4; i++)
             {
                 // A null entry gives an empty string and is skipped, as are values that are not
@@ -88,9 +87,9 @@ namespace Cyrarix.Common.Services
                 // Keeps the first two digits and forces the rest to "111", e.g. 12345 becomes
                 // "012111", stored as 12111.
                 var switchState = "0" + value[0] + value[1] + "111";
-                newfilters[i] = Convert.ToInt32(switchState);
+                filters[i] = Convert.ToInt32(switchState);
             }
-            return newfilters;
+            return filters;
         }
 
         /// <summary>
