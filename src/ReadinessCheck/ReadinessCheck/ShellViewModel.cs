@@ -62,7 +62,7 @@ namespace ReadinessCheck
             if (CheckReadinessCheckViewModel.IsValid)
             {
                 CheckReadinessCheckViewModel.Install(callerCancellationToken);
-                SetRegEntryForReadienssCheck();
+                SetRegEntryForReadinessCheck();
             }
             
             ExitApplication();
@@ -90,7 +90,7 @@ namespace ReadinessCheck
             taskFactory.StartNew(() =>
             {
                 this.CheckReadinessCheckViewModel.Install(callerCancellationToken);
-                this.SetRegEntryForReadienssCheck();
+                this.SetRegEntryForReadinessCheck();
             }, callerCancellationToken, TaskCreationOptions.LongRunning, taskScheduler);
         }
 
@@ -98,7 +98,7 @@ namespace ReadinessCheck
         /// Guarded by IsValid because Install may leave checks invalid; only a valid state records
         /// the HKLM flag and flags success.
         /// </summary>
-        private void SetRegEntryForReadienssCheck()
+        private void SetRegEntryForReadinessCheck()
         {
             if (!CheckReadinessCheckViewModel.IsValid)
                 return;

@@ -36,10 +36,10 @@ namespace ReadinessCheck.Readiness
             {
                 var list = new List<ReadinessStateAndMessage>();
                 list.Add(readinessStateAndMessage);
-                var a = readinessChecks.Where(rc => rc.ReadinessInfoMessage != string.Empty || rc.ReadinessErrorMessage != string.Empty)
+                var childEntriesWithMessages = readinessChecks.Where(rc => rc.ReadinessInfoMessage != string.Empty || rc.ReadinessErrorMessage != string.Empty)
                     .Select(readinessCheck => readinessCheck.readinessStateAndMessage)
                     .ToList();
-                return list.Union(a).ToList();
+                return list.Union(childEntriesWithMessages).ToList();
             }
         }
 

@@ -26,7 +26,7 @@ namespace ReadinessCheck.Readiness {
             } catch ( Exception e ) {
                 ReadinessState = ReadinessState.Error;
                 AddErrorMessageElement(Localization.TP_PROGRAMM_ERROR, false);
-                jm.LogError("Install-Error: " + ReadinessName + " " + (GetType().Name) + " " + Environment.NewLine + " " + e.Message + " " + Environment.NewLine + " " + e.StackTrace);
+                Logger.LogError("Install-Error: " + ReadinessName + " " + (GetType().Name) + " " + Environment.NewLine + " " + e.Message + " " + Environment.NewLine + " " + e.StackTrace);
             }
         }
 

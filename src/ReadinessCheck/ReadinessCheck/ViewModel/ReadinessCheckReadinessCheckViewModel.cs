@@ -61,7 +61,7 @@ namespace ReadinessCheck.ViewModel
 
         public void Handle(ReadinessBaseSelectedEvent viewModelEvent)
         {
-            SelectReadinesseBase(viewModelEvent.selectedReadinesseBase);
+            SelectReadinessBase(viewModelEvent.selectedReadinesseBase);
         }
 
         public bool IsValid
@@ -129,7 +129,7 @@ namespace ReadinessCheck.ViewModel
             InstallExecutable = IsValid && !_installExecuted;
         }
 
-        private void SelectReadinesseBase(ReadinessBase readinessBase)
+        private void SelectReadinessBase(ReadinessBase readinessBase)
         {
             // Only selects a check held in this list; any other object clears the selection to
             // null.

@@ -185,15 +185,15 @@ namespace Installer.Common.ActiveDirectory
                         string sslPort;
                         string instanceName;
 
-                        using (RegistryKey subH = Registry.LocalMachine.OpenSubKey(registryPath, RegistryKeyPermissionCheck.ReadSubTree))
+                        using (RegistryKey parametersKey = Registry.LocalMachine.OpenSubKey(registryPath, RegistryKeyPermissionCheck.ReadSubTree))
                         {
-                            // With no Parameters key, subH is null and the "?." chain leaves all
-                            // three values null instead of using the defaults.
-                            instanceName = subH?.GetValue("Long instance name", string.Empty, RegistryValueOptions.None).ToString();
+                            // With no Parameters key, parametersKey is null and the "?." chain leaves
+                            // all three values null instead of using the defaults.
+                            instanceName = parametersKey?.GetValue("Long instance name", string.Empty, RegistryValueOptions.None).ToString();
                             // Defaults apply only when the key exists but the value does not: 389
                             // for LDAP, 443 for SSL.
-                            ldapPort = subH?.GetValue("Port LDAP", 389, RegistryValueOptions.None).ToString();
-                            sslPort = subH?.GetValue("Port SSL", 443, RegistryValueOptions.None).ToString();
+                            ldapPort = parametersKey?.GetValue("Port LDAP", 389, RegistryValueOptions.None).ToString();
+                            sslPort = parametersKey?.GetValue("Port SSL", 443, RegistryValueOptions.None).ToString();
                         }
 
                         // Query the instance via its LDAP port.
@@ -301,23 +301,23 @@ namespace Installer.Common.ActiveDirectory
                     {
                         searcher.Filter = "(&(objectClass=DalroTo-Version)(CN=*))";
 
-                        using (SearchResultCollection rc = searcher.FindAll())
+                        using (SearchResultCollection searchResults = searcher.FindAll())
                         {
-                            if (rc.Count == 0)
+                            if (searchResults.Count == 0)
                             {
                                 throw new Exception("No DalroTo-Version found.");
                             }
 
-                            foreach (SearchResult sr in rc)
+                            foreach (SearchResult searchResult in searchResults)
                             {
-                                using (DirectoryEntry sesonr = sr.GetDirectoryEntry())
+                                using (DirectoryEntry versionEntry = searchResult.GetDirectoryEntry())
                                 {
-                                    if (sesonr.Properties.Contains("DalroTo-SchemaVersion"))
+                                    if (versionEntry.Properties.Contains("DalroTo-SchemaVersion"))
                                     {
                                         // The cast assumes the attribute is stored as an integer;
                                         // another type throws InvalidCastException, which
                                         // GetInstance catches.
-                                        return (int)sesonr.Properties["DalroTo-SchemaVersion"].Value;
+                                        return (int)versionEntry.Properties["DalroTo-SchemaVersion"].Value;
                                     }
                                 }
                             }

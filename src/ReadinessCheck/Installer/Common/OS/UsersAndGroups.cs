@@ -18,32 +18,32 @@ namespace Installer.Common.OS
         public static long SetRight(string accountName, string privilegeName)
         {
             long winErrorCode;
-            IntPtr ptrSystemName = IntPtr.Zero;
-            int dwSidSize = 0, dwDomainName = 0;
+            IntPtr sidBuffer = IntPtr.Zero;
+            int dwSidSize = 0, domainNameLength = 0;
             StringBuilder strDomainName = new StringBuilder();
-            int peUse = 0;
+            int sidNameUse = 0;
             IntPtr hPolicy = IntPtr.Zero;
             try
             {
                 // The first call passes a null buffer and zero sizes so that it fails and writes
                 // back the byte counts needed for the SID and the domain name.
-                NativeMethods.LookupAccountName(string.Empty, accountName, ptrSystemName, ref dwSidSize, strDomainName, ref dwDomainName, ref peUse);
+                NativeMethods.LookupAccountName(string.Empty, accountName, sidBuffer, ref dwSidSize, strDomainName, ref domainNameLength, ref sidNameUse);
 
                 // Reallocate memory
-                strDomainName = new StringBuilder((int)dwDomainName);
+                strDomainName = new StringBuilder(domainNameLength);
 
                 // The SID buffer is unmanaged memory sized by the first call; the finally block
                 // frees it on every path, including a failed second lookup.
-                ptrSystemName = Marshal.AllocHGlobal(dwSidSize);
+                sidBuffer = Marshal.AllocHGlobal(dwSidSize);
 
                 // The second call fills the SID buffer and the domain name; only its result
                 // decides whether rights are assigned.
-                bool blnResult = NativeMethods.LookupAccountName(string.Empty, accountName, ptrSystemName, ref dwSidSize, strDomainName, ref dwDomainName, ref peUse);
+                bool blnResult = NativeMethods.LookupAccountName(string.Empty, accountName, sidBuffer, ref dwSidSize, strDomainName, ref domainNameLength, ref sidNameUse);
 
                 // Error.  
                 winErrorCode = NativeMethods.GetLastError();
                 Logging.LogInfo("LookupAccountName result = " + blnResult.ToString());
-                Logging.LogInfo("IsValidSid: " + NativeMethods.IsValidSid(ptrSystemName));
+                Logging.LogInfo("IsValidSid: " + NativeMethods.IsValidSid(sidBuffer));
                 Logging.LogInfo("LookupAccountName domainName: " + strDomainName);
 
                 // On lookup failure the last error code is returned to the caller instead of being
@@ -84,7 +84,7 @@ namespace Installer.Common.OS
                         arrUserRights[0].MaximumLength = (ushort)((privilegeName.Length + 1) * sizeof(char));
 
                         // Add the privilege
-                        winErrorCode = NativeMethods.LsaNtStatusToWinError(NativeMethods.LsaAddAccountRights(hPolicy, ptrSystemName, arrUserRights, 1));
+                        winErrorCode = NativeMethods.LsaNtStatusToWinError(NativeMethods.LsaAddAccountRights(hPolicy, sidBuffer, arrUserRights, 1));
                         if (winErrorCode != 0)
                         {
                             Logging.LogInfo("LsaAddAccountRights failed: " + winErrorCode);
@@ -99,9 +99,9 @@ namespace Installer.Common.OS
             {
                 // Both cleanups run even when a step throws, so the SID buffer and the policy
                 // handle never outlive the call.
-                if (!ptrSystemName.Equals(IntPtr.Zero))
+                if (!sidBuffer.Equals(IntPtr.Zero))
                 {
-                    Marshal.FreeHGlobal(ptrSystemName);
+                    Marshal.FreeHGlobal(sidBuffer);
                 }
                 if (!hPolicy.Equals(IntPtr.Zero))
                 {
@@ -118,15 +118,15 @@ namespace Installer.Common.OS
             try
             {
                 // String the user name display format
-                string strUserDisplayFormat = string.Format("WinNT://{0},user", userName);
+                string userPath = string.Format("WinNT://{0},user", userName);
                 // String the system path in form WinNT://user_PC_name,Administrators
-                string strUserPath = string.Format("WinNT://{0}/{1},group", Environment.MachineName, groupName);
+                string groupPath = string.Format("WinNT://{0}/{1},group", Environment.MachineName, groupName);
 
                 // The group path is always on the local machine, so this adds members only to
                 // local groups.
-                using (DirectoryEntry directoryEntry = new DirectoryEntry(strUserPath))
+                using (DirectoryEntry directoryEntry = new DirectoryEntry(groupPath))
                 {
-                    directoryEntry.Invoke("Add", new object[] { strUserDisplayFormat });
+                    directoryEntry.Invoke("Add", new object[] { userPath });
                     directoryEntry.CommitChanges();
                 }
             }

@@ -127,7 +127,7 @@ namespace Installer.Common.OS
             {
                 // A 64-bit process implies a 64-bit OS. A 32-bit process running under WOW64 sees
                 // PROCESSOR_ARCHITEW6432 set to the native architecture.
-                return (Marshal.SizeOf(typeof(IntPtr)) == 8 ? true : false) ||
+                return Marshal.SizeOf(typeof(IntPtr)) == 8 ||
                        !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432"));
             }
             catch (Exception ex)
@@ -153,7 +153,7 @@ namespace Installer.Common.OS
 
                 // Any product type other than workstation, including domain controller, counts as
                 // a server.
-                return (osVersionInfo.wProductType == VER_NT_WORKSTATION) ? false : true;
+                return osVersionInfo.wProductType != VER_NT_WORKSTATION;
             }
             catch (Exception ex)
             {
@@ -184,12 +184,12 @@ namespace Installer.Common.OS
                 }
                 else if (winVersion == 61)
                 {
-                    int osVersion;
+                    int productType;
                     // For 6.1, the product type is read for version 6.1 with SP 0.0 and compared
                     // against the core SKUs.
-                    NativeMethods.GetProductInfo(6, 1, 0, 0, out osVersion);
-                    if (osVersion == ProductTypes.PRODUCT_CORE || osVersion == ProductTypes.PRODUCT_STANDARD_SERVER_CORE ||
-                        osVersion == ProductTypes.PRODUCT_DATACENTER_SERVER_CORE)
+                    NativeMethods.GetProductInfo(6, 1, 0, 0, out productType);
+                    if (productType == ProductTypes.PRODUCT_CORE || productType == ProductTypes.PRODUCT_STANDARD_SERVER_CORE ||
+                        productType == ProductTypes.PRODUCT_DATACENTER_SERVER_CORE)
                         return true;
                 }
                 return false;

@@ -104,9 +104,9 @@ namespace Installer.Common.System
                 StringBuilder sb = new StringBuilder(512);
                 int valueSize = 512;
 
-                int openPatch = NativeMethods.MsiGetPatchInfoEx(patchCode, productCode, null, 4, installProperty, sb, ref valueSize);
-                Logging.LogInfo(openPatch == 0 ? String.Format("{0} = {1}", installProperty, sb.ToString()) : String.Format("Patch not installed. MsiGetPatchInfoEx returned {0}.", openPatch));
-                return openPatch == 0;
+                int patchInfoResult = NativeMethods.MsiGetPatchInfoEx(patchCode, productCode, null, 4, installProperty, sb, ref valueSize);
+                Logging.LogInfo(patchInfoResult == 0 ? String.Format("{0} = {1}", installProperty, sb.ToString()) : String.Format("Patch not installed. MsiGetPatchInfoEx returned {0}.", patchInfoResult));
+                return patchInfoResult == 0;
             }
             catch (Exception ex)
             {
@@ -151,11 +151,11 @@ namespace Installer.Common.System
 
                 for (int i = 0; i < 2; i++)
                 {
-                    int rSrlt = NativeMethods.MsiEnumRelatedProducts(upgradeCode, 0, i, szProductCode);
+                    int enumResult = NativeMethods.MsiEnumRelatedProducts(upgradeCode, 0, i, szProductCode);
                     
-                    Logging.LogInfo(String.Format("MsiEnumRelatedProducts result: {0}", rSrlt));
+                    Logging.LogInfo(String.Format("MsiEnumRelatedProducts result: {0}", enumResult));
 
-                    if (rSrlt == 0)
+                    if (enumResult == 0)
                     {
                         INSTALLSTATE stateMSI = NativeMethods.MsiQueryFeatureState(szProductCode.ToString(), feature);
 

@@ -5,9 +5,9 @@ namespace ReadinessCheck.Readiness.Events
         /// <summary>
         /// Stores the reference as given. Null is not rejected here.
         /// </summary>
-        public ReadinessBaseSelectedEvent(ReadinessBase selectedReadinesseBase)
+        public ReadinessBaseSelectedEvent(ReadinessBase selectedReadinessBase)
         {
-            this.selectedReadinesseBase = selectedReadinesseBase;
+            this.selectedReadinesseBase = selectedReadinessBase;
         }
     }
 }

@@ -38,12 +38,12 @@ namespace ReadinessCheck.Readiness.RolesAndFeatures
             if (configuration == null) throw new InvalidCastException("Couldn't convert the configuration for RolesAndFeatures");
 
             var raf2008R2 = configuration.rolesAndFeatures.Cast<ConfigurableRoleAndFeature>().ToList()
-                .Select(raf1 => new ConfigurableRoleAndFeature2008R2(_loggingTool, _eventAggregator, _processGenerator)
+                .Select(roleAndFeature => new ConfigurableRoleAndFeature2008R2(_loggingTool, _eventAggregator, _processGenerator)
                 {
-                    RoleAndFeatureName = raf1.RoleAndFeatureName,
-                    RoleAndFeatureCheckName = raf1.RoleAndFeatureCheckName,
+                    RoleAndFeatureName = roleAndFeature.RoleAndFeatureName,
+                    RoleAndFeatureCheckName = roleAndFeature.RoleAndFeatureCheckName,
                     RoleAndFeatureCheckArgument = string.Empty, 
-                    RoleAndFeatureInstallName = raf1.RoleAndFeatureInstallName,
+                    RoleAndFeatureInstallName = roleAndFeature.RoleAndFeatureInstallName,
                     RoleAndFeatureInstallArgument = string.Empty
                 }).ToList();
                 

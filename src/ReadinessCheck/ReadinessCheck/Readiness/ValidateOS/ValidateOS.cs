@@ -25,15 +25,15 @@ namespace ReadinessCheck.Readiness.ValidateOS
         /// </summary>
         protected override void Check()
         {
-            var serverVersioin = _machineInformation.GetServerVersion();
-            if (serverVersioin == ServerVersion.DepricatedVersion ||
-               (serverVersioin == ServerVersion.WindowsServer2008R2 && _machineInformation.GetServicePack() < 1) ||
-               !_machineInformation.IsServer() || serverVersioin == default(ServerVersion)
+            var serverVersion = _machineInformation.GetServerVersion();
+            if (serverVersion == ServerVersion.DepricatedVersion ||
+               (serverVersion == ServerVersion.WindowsServer2008R2 && _machineInformation.GetServicePack() < 1) ||
+               !_machineInformation.IsServer() || serverVersion == default(ServerVersion)
                )
             {
                 // The service-pack message is chosen only for 2008 R2 below SP1; all other
                 // failures get the generic OS message.
-                string localizedErrorMessage = serverVersioin == ServerVersion.WindowsServer2008R2 && _machineInformation.GetServicePack() < 1 ?
+                string localizedErrorMessage = serverVersion == ServerVersion.WindowsServer2008R2 && _machineInformation.GetServicePack() < 1 ?
                     Localization.TP_CURRENTOS_SERVICEPACK : Localization.TP_CURRENTOS;
                 string errorMessage = string.Format(CultureInfo.CurrentCulture, localizedErrorMessage, _machineInformation.GetOsName() + " " + _machineInformation.GetServicePackName());
                 AddErrorMessageElement(errorMessage);

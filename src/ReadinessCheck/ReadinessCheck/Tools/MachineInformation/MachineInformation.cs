@@ -121,7 +121,7 @@ namespace ReadinessCheck.Tools.MachineInformation
       {
         // Opens the view that matches the OS bitness, so a 32-bit process still reads the real
         // 64-bit key.
-        var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, (Environment.Is64BitOperatingSystem == true) ? RegistryView.Registry64 : RegistryView.Registry32);
+        var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
         var windowsVersion = hklm.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
         if(windowsVersion != null)
         {

@@ -252,12 +252,12 @@ namespace Installer.Common.System.Certificates
 
                 // Suchen des zu löschenden Zertifkates.
                 // Mit Issuer Name kann auch eine Teilstring gesucht werden.
-                X509Certificate2Enumerator enumeerableResult = store.Certificates.Find(X509FindType.FindByIssuerName, certIssuer, false).GetEnumerator();
+                X509Certificate2Enumerator foundCertificates = store.Certificates.Find(X509FindType.FindByIssuerName, certIssuer, false).GetEnumerator();
 
                 // Alle gefundenen Zertifikate des gewünschten Herausgebers löschen.
-                while (enumeerableResult.MoveNext())
+                while (foundCertificates.MoveNext())
                 {
-                    X509Certificate2 certificate = enumeerableResult.Current;
+                    X509Certificate2 certificate = foundCertificates.Current;
                  
                     Logging.LogInfo("Delete certificate " + certificate.IssuerName.Name);
 

@@ -13,10 +13,10 @@ namespace ReadinessCheck.Readiness.FindWindowsUpdates.Updates
     public class KB2600088orKB2600217 : ReadinessBase
     {
 
-        public KB2600088orKB2600217(ISoftwareHandler _softwareHandler, ILoggingTool loggingTool, IEventAggregator eventAggregator) : base(loggingTool, eventAggregator)
+        public KB2600088orKB2600217(ISoftwareHandler softwareHandler, ILoggingTool loggingTool, IEventAggregator eventAggregator) : base(loggingTool, eventAggregator)
         {
-            readinessChecks.Add(new UpdateKB2600088(_softwareHandler, loggingTool, eventAggregator));
-            readinessChecks.Add(new UpdateKB2600217(_softwareHandler, loggingTool, eventAggregator));
+            readinessChecks.Add(new UpdateKB2600088(softwareHandler, loggingTool, eventAggregator));
+            readinessChecks.Add(new UpdateKB2600217(softwareHandler, loggingTool, eventAggregator));
         }
 
         /// <summary>

@@ -55,22 +55,22 @@ namespace ReadinessCheck.Readiness.RolesAndFeatures.Configuration
             if(serverVersion == ServerVersion.DepricatedVersion || serverVersion == ServerVersion.Unknown)
 
                 throw new InvalidEnumArgumentException("serverVersion");
-            var readinessBase = new List<ReadinessBase>();
+            var checks = new List<ReadinessBase>();
             if(serverVersion == ServerVersion.WindowsServer2008R2)
 
-                readinessBase.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureForWindowsServer2008R2));
+                checks.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureForWindowsServer2008R2));
             // 2012 through 2019 share one list; a version matched by neither branch still gets the
             // Core and base lists.
             if(serverVersion == ServerVersion.WindowsServer2012 || serverVersion ==  ServerVersion.WindowsServer2012R2 || serverVersion == ServerVersion.WindowsServer2016 || serverVersion == ServerVersion.WindowsServer2019)
 
-                readinessBase.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureForWindowsServer2012OrNewer));
+                checks.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureForWindowsServer2012OrNewer));
             // Core
             if(!_machineInformation.IsServerWindowsCore())
 
-                readinessBase.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureNoCoreServer));
+                checks.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeatureNoCoreServer));
             // everywhere
-            readinessBase.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeaturesBase));
-            return readinessBase;
+            checks.AddRange(GenerateRolesAndFeatures(RolesAndFeaturesConstants.RolesAndFeaturesBase));
+            return checks;
         }
 
         /// <summary>

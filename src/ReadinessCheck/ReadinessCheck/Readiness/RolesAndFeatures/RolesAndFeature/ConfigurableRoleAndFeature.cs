@@ -67,10 +67,7 @@ namespace ReadinessCheck.Readiness.RolesAndFeatures.RolesAndFeature
 
         private bool DidProcessFinishProperly(ProcessResult result)
         {
-            if(result.ExitCode == 0)
-
-                return true;
-            return false;
+            return result.ExitCode == 0;
         }
       
         /// <summary>
