@@ -431,7 +431,7 @@ namespace Installer.Common.Native
         /// <param name="pPrinter">Pointer to a buffer that specifies a PRINTER_INFO_2 structure that identifies the settings associated with a printer.</param>
         /// <returns>If the function succeeds, the return value is a handle to the printer.</returns>
         [DllImport(winspool, SetLastError = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-        internal static extern int AddPrinter(string pName, uint level, [In] ref PrinterInfo pPrinter);
+        internal static extern IntPtr AddPrinter(string pName, uint level, [In] ref PrinterInfo pPrinter);
 
         /// <summary>
         /// Closes the specified printer object.
@@ -439,7 +439,7 @@ namespace Installer.Common.Native
         /// <param name="hPrinter">Handle to the printer object to be closed.</param>
         /// <returns>If the function succeeds, the return value is nonzero.</returns>
         [DllImport(winspool)]
-        internal static extern int ClosePrinter(int hPrinter);
+        internal static extern int ClosePrinter(IntPtr hPrinter);
 
         /// <summary>
         /// The GetPrinter function retrieves information about a specified printer.

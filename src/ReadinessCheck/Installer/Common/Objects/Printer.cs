@@ -102,7 +102,7 @@ namespace Installer.Common.Objects
                 }
                 if (!hPrinter.Equals(IntPtr.Zero))
                 {
-                    NativeMethods.ClosePrinter(hPrinter.ToInt32());
+                    NativeMethods.ClosePrinter(hPrinter);
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace Installer.Common.Objects
         /// </summary>
         public static void Create(IPrinter printer)
         {
-            int phPrinter = 0;
+            IntPtr phPrinter = IntPtr.Zero;
             try
             {
                 PrinterInfo pInfo = new PrinterInfo
@@ -131,7 +131,7 @@ namespace Installer.Common.Objects
             }
             finally
             {
-                if (phPrinter != 0)
+                if (phPrinter != IntPtr.Zero)
                 {
                     NativeMethods.ClosePrinter(phPrinter);
                 }
@@ -174,7 +174,7 @@ namespace Installer.Common.Objects
             {
                 if (IntPtr.Zero != hPrinter)
                 {
-                    NativeMethods.ClosePrinter(hPrinter.ToInt32());
+                    NativeMethods.ClosePrinter(hPrinter);
                 }
             }
         }
